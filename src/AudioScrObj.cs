@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AudioScrObj : ScriptableObject
+{
+    public byte id;
+    public string name;
+    public string description;
+    public AudioClip music;
+    public AudioClip winSfx;
+    public AudioClip loseSfx;
+}
