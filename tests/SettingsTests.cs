@@ -74,6 +74,33 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
+    public void EachLevelsPageKeepsItsOwnSortAndFilters()
+    {
+        Host.Load("GlassUI");
+        Host.Run(0.5f);
+        T Widget<T>(string page, string name) where T : Component => Host.Find<LevelBrowser>(page).transform.Find(name).GetComponent<T>();
+        Widget<Checkbox>("WIP Levels Page", "Reverse").OnClick();
+
+        Engine.Reset();
+        SceneManager.Reset();
+        Host.Load("GlassUI");
+        Host.Run(0.5f);
+        Assert.True(Widget<Checkbox>("WIP Levels Page", "Reverse").Value);
+        Assert.Equal((0, false, false), (Widget<Dropdown>("Levels Page", "Sort").SelectedIndex,
+            Widget<Checkbox>("Levels Page", "Reverse").Value, Widget<Checkbox>("Levels Page", "Mobile Friendly Only").Value));
+    }
+
+    [Fact]
+    public void TheTutorialPlaysAtTheSettingsSavedInTheMenu()
+    {
+        OpenSettings("Controls");
+        SetSlider("Sensitivity", 1360);
+        SceneManager.LoadSceneAsync("Tutorial");
+        Host.Run(0.2f);
+        Assert.Equal(1.8f, GlobalManager.PlayerSensitivity, 3);
+    }
+
+    [Fact]
     public void DarkThemeRepaintsThemeableImagesAndTextsAndTheOppositeModeTheOtherWay()
     {
         OpenSettings();

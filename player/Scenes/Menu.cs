@@ -83,9 +83,11 @@ namespace GamePlayer
             On(page.onShow, () => browser.RefreshLevels(true));
 
             var search = Add<TMP_InputField>(UI("Search", page.transform, 300, 40));
-            var sort = Dropdown("Sort", page.transform, prefabs, wip ? new List<string> { "Edit date", "Length", "Name" } : new List<string> { "Upload date", "Difficulty", "Name" });
-            var reverse = Checkbox("Reverse", page.transform, "Reverse");
-            var mobileOnly = wip ? Checkbox("Completable Only", page.transform, "Completable only") : Checkbox("Mobile Friendly Only", page.transform, "Mobile friendly only");
+            // Each page keeps its own sort and filters.
+            string key = wip ? "WIPLevels" : "Levels";
+            var sort = Dropdown("Sort", page.transform, prefabs, wip ? new List<string> { "Edit date", "Length", "Name" } : new List<string> { "Upload date", "Difficulty", "Name" }, key + "SortBy");
+            var reverse = Checkbox("Reverse", page.transform, "Reverse", key + "Reverse");
+            var mobileOnly = wip ? Checkbox("Completable Only", page.transform, "Completable only", key + "CompletableOnly") : Checkbox("Mobile Friendly Only", page.transform, "Mobile friendly only", key + "MobileFriendlyOnly");
             var display = Toggle("Display Mode", page.transform, 2);
             display.saveToPlayerPrefs = false;
             On(search.onValueChanged, wip ? browser.UpdateWIPLevelFilterSearchQuery : browser.UpdateLevelFilterSearchQuery);

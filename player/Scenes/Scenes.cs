@@ -49,6 +49,8 @@ namespace GamePlayer
             t.basicMaterialMap = BlankMaterial(t.name); t.basicMaterialMapTransparent = BlankMaterial(t.name + " (transparent)");
             t.advancedMaterialMap = BlankMaterial(t.name + " (advanced)"); t.advancedMaterialMapTransparent = BlankMaterial(t.name + " (advanced, transparent)");
         });
+        /// <summary>The project's one render pipeline asset, as Unity's graphics settings hold it for every scene.</summary>
+        static readonly UniversalRenderPipelineAsset RenderPipelineAsset = Make<UniversalRenderPipelineAsset>();
         static readonly List<AudioScrObj> Audios = Load<AudioScrObj>("Soundtracks.json", a => { a.music = Clip(a.name); a.winSfx = Clip(a.name + " win"); a.loseSfx = Clip(a.name + " lose"); });
 
         /// <summary>The managers object that each scene holds: the first one is kept by the project's DontDestroyOnLoad
@@ -89,7 +91,7 @@ namespace GamePlayer
             {
                 m.canvas = canvas;
                 m.blur = Make<KawaseBlur>();
-                m.urpAsset = Make<UniversalRenderPipelineAsset>();
+                m.urpAsset = RenderPipelineAsset;
                 m.videoPlayer = video;
                 m.themeTransitionTime = 10f;
                 m.lightColour = new Color(1, 1, 1, 0.6f);

@@ -28,8 +28,11 @@ namespace GamePlayer
         static void Tutorial()
         {
             // Started first: the managers wake and start in a frame of their own, as they do behind the splash
-            // (ResourceManager fills its lists in Start), and the tutorial loads after it.
-            if (DontDestroyOnLoad.Instance == null) { Persistent(); SceneManager.LoadSceneAsync("Tutorial"); return; }
+            // (ResourceManager fills its lists in Start), and the tutorial loads after it. Later, as in every scene,
+            // the scene's copy re-reads the settings and destroys itself.
+            bool first = DontDestroyOnLoad.Instance == null;
+            Persistent();
+            if (first) { SceneManager.LoadSceneAsync("Tutorial"); return; }
             var prefabs = PrefabHolder();
             var (sun, camera, rig) = World();
             var manager = Manager(null, null);
