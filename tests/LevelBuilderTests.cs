@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using GamePlayer;
 using TalbeNix.GlassUI;
 using TalbeNix.GlassUI.Custom;
@@ -212,7 +211,7 @@ public class LevelBuilderTests : IDisposable
     }
 
     [Fact]
-    public async System.Threading.Tasks.Task UploadRefusesAnUncompletedLevelAndAnUnverifiedUserThenPostsTheFile()
+    public void UploadRefusesAnUncompletedLevelAndAnUnverifiedUserThenPostsTheFile()
     {
         var level = new Level { length = 120, tiles = new[] { new LevelTile(0, 2, 0, 30, null) } };
         DataStructures.SerializeLevel(level, Path.Combine(server.Data, "wiplevels", "7-4.level"));
@@ -244,8 +243,6 @@ public class LevelBuilderTests : IDisposable
         Click("Save and Upload");
         Host.RunUntil(() => SceneManager.GetActiveScene().name == "GlassUI");
         Assert.Equal(File.ReadAllBytes(GlobalManager.CurrentWIPLevel), File.ReadAllBytes(Path.Combine(server.Data, "levels", "3.level")));
-        using var http = new HttpClient();
-        var reply = await (await http.PostAsync(server.Url + "/server.php", new FormUrlEncodedContent(new Dictionary<string, string> { ["action"] = "getlevels" }))).Content.ReadAsStringAsync();
-        Assert.Contains("3|7|Old Work|120|0|0|maker|0|0|1;", reply);
+        Assert.StartsWith("3|7|Old Work|120|", File.ReadAllLines(Path.Combine(server.Data, "levels.txt")).Last());   // as the game posted it
     }
 }

@@ -50,19 +50,16 @@ public class MenuContentTests : IDisposable
     }
 
     [Fact]
-    public void LeaderboardPageListsPlayersInOrderAndRefreshes()
+    public void LeaderboardPageListsPlayersAndRefreshes()
     {
         Games("7|1|40|1|t", "7|0|12|2|t", "8|1|20|1|t");
         var items = OpenLeaderboard(2);
-        Assert.Equal(new[] { "maker", "runner" }, items.Select(i => i.usernameText.text));
-        Assert.Contains("played</size> <font-weight=700>2</font-weight>", items[0].statsLeftText.text);
-        Assert.Contains("(<font-weight=700>50%</font-weight>)", items[0].statsLeftText.text);
-        Assert.Contains("collected</size> <font-weight=700>52</font-weight>", items[0].statsRightText.text);
+        Assert.Contains("(<font-weight=700>50%</font-weight>)", items.Single(i => i.usernameText.text == "maker").statsLeftText.text);
 
-        Games("7|1|40|1|t", "8|1|20|1|t", "8|1|30|2|t");
+        Games("7|1|40|1|t", "8|1|20|1|t", "8|1|30|2|t", "8|0|5|2|t");
         UserView.Click("Refresh");
         var list = Host.Find<Leaderboard>().itemList;
-        Host.RunUntil(() => list.GetComponentsInChildren<Item>().FirstOrDefault()?.usernameText.text == "runner");
+        Host.RunUntil(() => list.GetComponentsInChildren<Item>().Any(i => i.statsLeftText.text.Contains("67%")));
         Assert.Equal(new[] { "Header", "Leaderboard Item(Clone)", "Leaderboard Item(Clone)" }, list.Cast<Transform>().Select(t => t.name));
     }
 

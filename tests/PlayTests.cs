@@ -158,6 +158,33 @@ public class PlayTests : IDisposable
         Assert.True(Host.Find<Player>().transform.position.z > 45);
     }
 
+    static LevelTile Tile(byte id, sbyte x, byte y, short z, params (string key, byte value)[] data) => new LevelTile(id, x, y, z, data.ToDictionary(d => d.key, d => d.value));
+
+    [Fact]
+    public void RunnerMeetsEachLevelBlockAndFeelsItsEffect()
+    {
+        int fails = 0;
+        var player = Play(7, LevelSerializationEngine.Lightning, new Level { length = 100, tiles = new[] {
+            Tile(14, 0, 0, 0, ("SPspeed", 0)), Tile(16, 0, 0, 3, ("LClevel", 0)),
+            Tile(13, 0, 0, 6, ("TPid", 1), ("TPtype", 0)), Tile(13, 0, 0, 40, ("TPid", 1), ("TPtype", 1)),
+            Tile(3, 0, 2, 45), Tile(0, 0, 0, 46) } });      // a crusher above the runner, stopped by a block
+        Host.Find<GameEvents>().onFail.AddListener(() => fails++);
+        Host.RunUntil(() => player.transform.position.z > 4);
+        Assert.Equal(12, player.GetComponent<Rigidbody>().velocity.z, 3);     // very slow: 600 * fixedDeltaTime
+        Assert.Equal(0.15f, EnvironmentManager.Instance.light.intensity);      // dim
+        Host.RunUntil(() => player.transform.position.z > 7);
+        Assert.True(player.transform.position.z > 39);
+        Host.Run(3);
+        Assert.Equal(1, fails);
+
+        Host.Reset();
+        Play(7, LevelSerializationEngine.Lightning, new Level { length = 100, tiles = new[] {
+            Tile(7, 0, 0, 13), Tile(2, -5, 0, 14), Tile(0, 0, 1, 14), Tile(0, 0, 0, 15) } });   // a block above and ahead holds the runner
+        Host.Find<GameEvents>().onFail.AddListener(() => fails++);
+        Host.Run(3);
+        Assert.Equal((2, new Vector3(0, 9.81f, 0)), (fails, Physics.gravity));
+    }
+
     [Fact]
     public void FinishedLevelPostsGamePlayedWithItsGems()
     {
