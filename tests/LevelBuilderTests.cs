@@ -212,6 +212,25 @@ public class LevelBuilderTests : IDisposable
     }
 
     [Fact]
+    public void OpeningASavedLevelTakesItsOwnCompletableFlagAndNoOtherLevelsTrack()
+    {
+        DataStructures.SerializeLevel(new Level { length = 100, tiles = new LevelTile[0] }, Path.Combine(server.Data, "wiplevels", "7-4.level"));
+        File.WriteAllText(Path.Combine(server.Data, "wiplevels.txt"), "7|4|Walled|100|0|2026-01-02 10:00:00|1\n");
+        NewLevel();
+        Type("Name", "Trial");
+        Preview("Win Screen");
+        Click("Save and Exit");
+        WipPage();
+        UserView.Click("Walled");
+        Host.RunUntil(() => SceneManager.GetActiveScene().name == "LevelBuilder");
+        Host.Run(0.5f);
+        Click("Save and Upload");
+        Assert.Contains("complete your level", GlassUIManager.Instance.blackoutPopup.contentText.text);
+        Assert.Equal(0, Host.Find<LevelBuilder>().playerTrack.positionCount);
+        Assert.Equal(0, NewLevel().playerTrack.positionCount);
+    }
+
+    [Fact]
     public async System.Threading.Tasks.Task UploadRefusesAnUncompletedLevelAndAnUnverifiedUserThenPostsTheFile()
     {
         var level = new Level { length = 120, tiles = new[] { new LevelTile(0, 2, 0, 30, null) } };

@@ -17,7 +17,7 @@ namespace GamePlayer
             Persistent();
             var prefabs = PrefabHolder();
             var background = Obj("Background Video");
-            var video = Add<VideoPlayer>(Obj("Video Player", background.transform), v => v.clip = new VideoClip { name = "Default Background" });
+            var video = Add<VideoPlayer>(Obj("Video Player", background.transform), v => v.clip = new VideoClip { name = "Default Background", length = 5 });
             Add<Camera>(Obj("Main Camera"), c => { c.tag = "MainCamera"; c.orthographic = true; });
             var manager = Manager(null, video);
             var (canvas, desktop, mobile) = UIRoots(manager);
@@ -28,7 +28,7 @@ namespace GamePlayer
             {
                 b.enableBackgroundVideo = true;
                 b.player = video;
-                b.splashPlayer = Add<VideoPlayer>(Obj("Splash Player", background.transform), v => v.clip = new VideoClip { name = "Splash" });
+                b.splashPlayer = Add<VideoPlayer>(Obj("Splash Player", background.transform), v => v.clip = new VideoClip { name = "Splash", length = 1.5 });
                 b.quad = Obj("Video Quad", background.transform);
                 b.splashQuad = Obj("Splash Quad", background.transform);
                 foreach (var quad in new[] { b.quad, b.splashQuad })

@@ -542,6 +542,8 @@ namespace TalbeNix.GlassUI.Custom
                             LevelBuilder.LevelName = level.name;
                             LevelBuilder.LevelSerializationEngine = (LevelSerializationEngine)level.engine;
                             LevelBuilder.CreateNewLevel = false;
+                            LevelBuilder.IsCompletable = level.completable == 1;
+                            PlayerTracker.LatestPositions = null;
                             SceneManager.LoadSceneAsync("LevelBuilder");
                         }));
                     });
@@ -558,6 +560,7 @@ namespace TalbeNix.GlassUI.Custom
                 newItemScript.onClick.AddListener(() =>
                 {
                     LevelBuilder.CreateNewLevel = true;
+                    PlayerTracker.LatestPositions = null;
                     SceneManager.LoadSceneAsync("LevelBuilder");
                 });
 
