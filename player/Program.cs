@@ -94,7 +94,21 @@ namespace GamePlayer
                     break;
                 case "press": InputControls.Press(rest); break;
                 case "release": InputControls.Release(rest); break;
-                case "key": InputControls.Press(rest); Step(); InputControls.Release(rest); break;
+                case "key":
+                    // Held until a physics step has seen it: a frame may run no fixed step.
+                    InputControls.Press(rest);
+                    float fixedTime = Time.fixedTime;
+                    do Step(); while (Time.fixedTime == fixedTime && Time.timeScale > 0);
+                    InputControls.Release(rest);
+                    break;
+                case "touch": CurrentTouchscreen().Hold(int.Parse(rest, CultureInfo.InvariantCulture)); break;
+                case "lift": CurrentTouchscreen().Lift(int.Parse(rest, CultureInfo.InvariantCulture)); break;
+                case "hover": UserView.Hover(rest); break;
+                case "scroll":
+                    // One frame of wheel per notch; positive is away from the user.
+                    int notches = int.Parse(rest, CultureInfo.InvariantCulture);
+                    for (int i = 0; i < Math.Abs(notches); i++) { InputControls.Scroll(0, Math.Sign(notches)); Step(); }
+                    break;
                 case "point":
                     var xy = rest.Split(' ');
                     InputControls.MoveMouse(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
@@ -103,6 +117,8 @@ namespace GamePlayer
                 default: Console.WriteLine($"! unknown command {words[0]}"); break;
             }
         }
+
+        static Touchscreen CurrentTouchscreen() => Touchscreen.current ?? throw new InvalidOperationException("no touchscreen on this platform (try --platform Android)");
 
         /// <summary>Runs frames paced to real time for the given number of seconds.</summary>
         static void RunFor(float seconds)

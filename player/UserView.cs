@@ -1,4 +1,4 @@
-// What a user of the player reads off the screen and does with the pointer: `show`, `click` and `type`.
+// What a user of the player reads off the screen and does with the pointer: `show`, `click`, `hover` and `type`.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +38,8 @@ namespace GamePlayer
             foreach (var go in Visible())
             {
                 var text = go.GetComponent<TextMeshProUGUI>();
-                if (text != null && text.enabled && !string.IsNullOrWhiteSpace(text.text)) Console.WriteLine($"  {System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", "")}");
+                if (go.TryGetComponent(out TalbeNix.GlassUI.TooltipObject tooltip)) Console.WriteLine($"  tooltip: {tooltip.titleText.text}: {tooltip.textText.text}");
+                if (text != null && text.enabled && !string.IsNullOrWhiteSpace(text.text) && go.GetComponentInParent<TalbeNix.GlassUI.TooltipObject>() == null) Console.WriteLine($"  {System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", "")}");
                 var field = go.GetComponent<TMP_InputField>();
                 if (field != null) Console.WriteLine($"  [{go.name}: {field.text}]");
                 if (go.CompareTag("Player")) Console.WriteLine($"  player at {go.transform.position}");
@@ -55,11 +56,13 @@ namespace GamePlayer
             || go.GetComponentsInChildren<TMP_Text>().Any(t => t.text.Contains(text, StringComparison.OrdinalIgnoreCase))
             || (go.TryGetComponent(out TalbeNix.GlassUI.Tooltip tip) && tip.title != null && tip.title.Contains(text, StringComparison.OrdinalIgnoreCase));
 
+        // Deepest first, so that a button wins over the panel it sits on.
+        static GameObject Target(string text) =>
+            Visible().ToList().OrderByDescending(Depth).FirstOrDefault(go => go.GetComponents<IEventSystemHandler>().Any(IsLive) && Mentions(go, text));
+
         public static void Click(string text)
         {
-            var visible = Visible().ToList();
-            // Deepest first, so that a button wins over the panel it sits on.
-            var target = visible.OrderByDescending(Depth).FirstOrDefault(go => go.GetComponents<IEventSystemHandler>().Any(IsLive) && Mentions(go, text));
+            var target = Target(text);
             if (target == null) { Console.WriteLine($"! nothing to click: {text}"); return; }
             var data = new PointerEventData(EventSystem.current) { position = InputControls.MousePosition };
             Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
@@ -67,6 +70,20 @@ namespace GamePlayer
             Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
             Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
             Send<IPointerExitHandler>(target, h => h.OnPointerExit(data));
+        }
+
+        static GameObject hovered;
+
+        /// <summary>The pointer enters the element that `click` would find and leaves the one it was over.</summary>
+        public static void Hover(string text)
+        {
+            var target = Target(text);
+            if (target == null) { Console.WriteLine($"! nothing to hover: {text}"); return; }
+            if (target == hovered) return;
+            var data = new PointerEventData(EventSystem.current) { position = InputControls.MousePosition };
+            if (hovered != null) Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(data));
+            Send<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
+            hovered = target;
         }
 
         static int Depth(GameObject go) { int d = 0; for (var t = go.transform; t.parent != null; t = t.parent) d++; return d; }

@@ -2,8 +2,9 @@ using UnityEngine.InputSystem;
 
 /// <summary>
 /// The project's input actions, in the shape of the class Unity generates from them: map Player for
-/// the runner, map LevelBuilder for the editor's placement and camera. Keyboard and mouse bindings;
-/// the touch actions have none on desktop.
+/// the runner, map LevelBuilder for the editor's placement and camera. Keyboard and mouse bindings, and
+/// touchscreen ones for the touch actions: TouchMovement follows the first finger, TouchJumpSecondary reads 1
+/// while a second finger is down. TouchJumpPrimary has no binding: nothing shows which touch it takes.
 /// </summary>
 public class MasterInput
 {
@@ -35,8 +36,8 @@ public class MasterInput
             .With("Negative", "<Keyboard>/leftArrow").With("Positive", "<Keyboard>/rightArrow");
         m_Player_Jump = m_Player.AddAction("Jump", InputActionType.PassThrough, "<Keyboard>/space", expectedControlType: "Button");
         m_Player_TouchJumpPrimary = m_Player.AddAction("TouchJumpPrimary", InputActionType.Button);
-        m_Player_TouchJumpSecondary = m_Player.AddAction("TouchJumpSecondary", InputActionType.PassThrough, expectedControlType: "Button");
-        m_Player_TouchMovement = m_Player.AddAction("TouchMovement", InputActionType.PassThrough, expectedControlType: "Button");
+        m_Player_TouchJumpSecondary = m_Player.AddAction("TouchJumpSecondary", InputActionType.PassThrough, "<Touchscreen>/touch1/press", expectedControlType: "Button");
+        m_Player_TouchMovement = m_Player.AddAction("TouchMovement", InputActionType.PassThrough, "<Touchscreen>/touch0/press", expectedControlType: "Button");
 
         // LevelBuilder.
         m_LevelBuilder = new InputActionMap("LevelBuilder");

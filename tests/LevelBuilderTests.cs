@@ -114,6 +114,17 @@ public class LevelBuilderTests : IDisposable
     }
 
     [Fact]
+    public void AClickOverTheDrawerPlacesNothingWhileOneOverTheGridPlacesABlock()
+    {
+        NewLevel();
+        Host.Find<LevelBuilderCameraRig>().transform.position = new Vector3(15, 2, 15);   // the floor's left side now lies behind the drawer
+        Host.Step();
+        Place("Spike", -4, 9);                          // on the screen at about (200, 300): the drawer spans x 0 to 400
+        Place("Spike", 8, 12);
+        Assert.Equal(new[] { new Vector3(8, 0, 12) }, Blocks.Keys);
+    }
+
+    [Fact]
     public void PropertiesPanelShowsTheItemsOfTheBlockAndWritesTeleporterSpeedAndLightData()
     {
         NewLevel();

@@ -24,7 +24,7 @@ public class PlayTests : IDisposable
         server = new ServerProcess(ServerProcess.SampleData);
     }
 
-    public void Dispose() => server.Dispose();
+    public void Dispose() { Application.platform = RuntimePlatform.LinuxPlayer; server.Dispose(); }
 
     static List<string> Texts() => Engine.AllObjects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<TextMeshProUGUI>()).Where(t => t != null).Select(t => t.text).ToList();
 
@@ -156,6 +156,17 @@ public class PlayTests : IDisposable
         Host.Run(5);
         Assert.Equal((1, 1), (fails, wins));
         Assert.True(Host.Find<Player>().transform.position.z > 45);
+    }
+
+    [Fact]
+    public void OnATouchscreenASecondFingerJumps()
+    {
+        Application.platform = RuntimePlatform.Android;
+        var player = Play(6, LevelSerializationEngine.Lightning, new Level { theme = 0, length = 40, jumping = true, tiles = new LevelTile[0] });
+        Host.Run(0.5f);
+        UnityEngine.InputSystem.Touchscreen.current.Hold(1);
+        Host.Run(0.2f);
+        Assert.True(player.transform.position.y > 0.5f);
     }
 
     [Fact]

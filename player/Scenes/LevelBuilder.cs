@@ -101,6 +101,8 @@ namespace GamePlayer
             // The drawer: a list per block category, filled when the drawer first shows.
             var drawer = Add<Panel>(UI("Drawer", ui, 400, 800), p => { p.properties = Tween; p.panelSide = Direction.Left; p.defaultState = State.Shown; });
             builder.drawerPanel = drawer;
+            drawer.transform.localPosition = new Vector3(-760, 0, 0);   // docked at the screen's left edge, on a background that takes the pointer
+            Add<UnityEngine.UI.Image>(drawer.gameObject);
             builder.parentList = (RectTransform)UI("Lists", drawer.transform, 400, 800).transform;
             builder.blocksList = UI("Blocks", builder.parentList).transform;
             builder.decorationList = UI("Decorations", builder.parentList).transform;

@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem {
     public enum InputActionType { Value, Button, PassThrough }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
-    // The keyboard and mouse state the host presses and releases by control name ("space", "a", "leftButton", ...).
+    // The keyboard, mouse and touch state the host presses and releases by control name ("space", "a", "leftButton", "touch1/press", ...).
     public static class InputControls {
         class ControlState { public bool pressed; public int pressFrame = -1, releaseFrame = -1; }
         static readonly Dictionary<string, ControlState> controls = new Dictionary<string, ControlState>(StringComparer.OrdinalIgnoreCase);
@@ -20,11 +20,10 @@ namespace UnityEngine.InputSystem {
         public static Vector2 MouseDelta => mouseDelta;
         public static Vector2 ScrollDelta => scrollDelta;
 
-        // "<Keyboard>/space" and "Keyboard/space" name the control "space".
+        // "<Keyboard>/space" names the control "space", "<Touchscreen>/touch1/press" names "touch1/press".
         public static string ControlName(string path) {
             if (string.IsNullOrEmpty(path)) return "";
-            int slash = path.LastIndexOf('/');
-            return slash >= 0 ? path.Substring(slash + 1) : path;
+            return path.StartsWith("<") ? path.Substring(path.IndexOf('/') + 1) : path;
         }
 
         static ControlState State(string control) {
@@ -316,10 +315,13 @@ namespace UnityEngine.InputSystem {
         public void WarpCursorPosition(Vector2 position) => InputControls.MoveMouse(position.x, position.y);
     }
 
-    // Exists only on a mobile platform; its touch position is the pointer's.
+    // Exists only on a mobile platform; its fingers go down and lift at the pointer, so its touch position is the pointer's.
     public class Touchscreen : Pointer {
         static readonly Touchscreen device = new Touchscreen();
         public static Touchscreen current => Application.isMobilePlatform ? device : null;
+        // Finger 0 is the first; its press is the control "touch0/press".
+        public void Hold(int finger) => InputControls.Press($"touch{finger}/press");
+        public void Lift(int finger) => InputControls.Release($"touch{finger}/press");
     }
 
     public static class InputSystem {

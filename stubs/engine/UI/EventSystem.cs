@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.EventSystems (EventSystem, event data, pointer/drag/select handler interfaces): no raycasting.
+// Stand-in for UnityEngine.EventSystems (EventSystem, event data, pointer/drag/select handler interfaces): whether the mouse is over UI, no other raycasting.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace UnityEngine.EventSystems
 {
@@ -41,8 +43,29 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        // Never over UI: nothing is raycast here.
-        public bool IsPointerOverGameObject() => false;
+        // Over UI when the mouse is inside a live raycast target Graphic, laid out as the player places UI (there is no
+        // layout engine): its rect (sizeDelta about its pivot) at the screen's centre, moved by its own and its parents'
+        // localPosition and anchoredPosition, so a panel slid out by its size is off the screen. A zero scale or a disabled
+        // Canvas on the way hides it (a hidden popup), and one that nothing on the way has moved has no place on the screen:
+        // it sits at the centre only because nothing laid it out.
+        public bool IsPointerOverGameObject() => Engine.AllObjects.Any(go => go.TryGetComponent(out UI.Graphic graphic)
+            && graphic.isActiveAndEnabled && graphic.raycastTarget && Covers(go.transform, InputControls.MousePosition));
+
+        static bool Covers(Transform element, Vector2 point)
+        {
+            if (!(element is RectTransform rect)) return false;
+            var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            bool placed = false;
+            for (var t = element; t != null; t = t.parent)
+            {
+                if (t.localScale.x == 0 || (t.TryGetComponent(out Canvas canvas) && !canvas.enabled)) return false;
+                if (!(t is RectTransform r)) continue;
+                var offset = (Vector2)t.localPosition + r.anchoredPosition;
+                placed |= offset != Vector2.zero;
+                centre += offset;
+            }
+            return placed && new Rect(centre + rect.rect.position, rect.rect.size).Contains(point);
+        }
 
         // As in Unity: the newly selected object's enabled ISelectHandler components get OnSelect.
         public void SetSelectedGameObject(GameObject selected)
