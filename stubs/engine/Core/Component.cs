@@ -14,13 +14,8 @@ namespace UnityEngine {
         public bool CompareTag(string tag) => gameObjectValue.CompareTag(tag);
 
         public T GetComponent<T>() => gameObjectValue.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObjectValue.GetComponent(type);
-        public T[] GetComponents<T>() => gameObjectValue.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => gameObjectValue.TryGetComponent(out component);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObjectValue.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObjectValue.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObjectValue.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null) => gameObjectValue.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component {
@@ -38,15 +33,9 @@ namespace UnityEngine {
 
     public class MonoBehaviour : Behaviour {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName) =>
-            StartCoroutine((IEnumerator)GetType().GetMethod(methodName, Engine.AnyInstance).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
         public static void print(object message) => Debug.Log(message);
     }
 

@@ -23,8 +23,6 @@ namespace UnityEngine {
         public static event Action FixedStep;
         /// <summary>Raised each frame after Update and coroutines, before LateUpdate (tweens run here).</summary>
         public static event Action FrameUpdate;
-        /// <summary>Exceptions thrown by scripts, logged as Unity logs them and kept for tests to read.</summary>
-        public static readonly List<Exception> Errors = new List<Exception>();
 
         public static IEnumerable<GameObject> AllObjects => Objects.Where(o => !o.destroyed);
 
@@ -93,10 +91,7 @@ namespace UnityEngine {
             } catch (TargetInvocationException e) { LogException(e.InnerException); }
         }
 
-        internal static void LogException(Exception e) {
-            Errors.Add(e);
-            Console.Error.WriteLine(e);
-        }
+        internal static void LogException(Exception e) => Console.Error.WriteLine(e);
 
         static bool Runs(Component c) => c.awoken && !c.destroyed && !c.destroyQueued && !c.gameObject.destroyQueued && (c is Behaviour b ? b.isActiveAndEnabled : c.gameObject.activeInHierarchy);
 
@@ -118,7 +113,6 @@ namespace UnityEngine {
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.timeScale > 0) {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
-                Time.fixedTime += Time.fixedDeltaTime;
                 CallAll("FixedUpdate");
                 FixedStep?.Invoke();
                 Time.inFixedStep = false;
@@ -148,7 +142,7 @@ namespace UnityEngine {
         public static void Reset() {
             foreach (var go in Objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             Objects.Clear(); live.Clear(); pendingAwake.Clear(); destroyQueue.Clear(); timedDestroys.Clear();
-            coroutines.Clear(); invokes.Clear(); Errors.Clear();
+            coroutines.Clear(); invokes.Clear();
             buildDepth = 0; fixedAccumulator = 0;
             Time.Reset();
         }
@@ -217,7 +211,7 @@ namespace UnityEngine {
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.waitFor = y;
                 co.yieldFrame = Time.frameCount;
-                co.resumeAt = y is WaitForSeconds w ? Time.time + w.seconds : y is WaitForSecondsRealtime r ? Time.unscaledTime + r.seconds : 0;
+                co.resumeAt = y is WaitForSeconds w ? Time.time + w.seconds : 0;
                 return;
             }
         }
@@ -231,10 +225,8 @@ namespace UnityEngine {
             switch (y) {
                 case null: return true;
                 case WaitForSeconds _: return Time.time >= co.resumeAt;
-                case WaitForSecondsRealtime _: return Time.unscaledTime >= co.resumeAt;
                 case Coroutine other: return other.done;
                 case AsyncOperation op: return op.isDone;
-                case CustomYieldInstruction custom: return !custom.keepWaiting;
                 default: return true;
             }
         }
@@ -248,9 +240,6 @@ namespace UnityEngine {
         }
 
         internal static void StopCoroutine(Coroutine co) { if (co != null) Finish(co); }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine) {
-            foreach (var co in coroutines.ToArray()) if (co.owner == owner && co.stack.Contains(routine)) Finish(co);
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner) {
             foreach (var co in coroutines.ToArray()) if (ReferenceEquals(co.owner, owner)) Finish(co);
         }
@@ -258,7 +247,6 @@ namespace UnityEngine {
         internal static void Invoke(MonoBehaviour owner, string method, float delay) => invokes.Add((owner, method, Time.time + delay));
         internal static void CancelInvoke(MonoBehaviour owner, string method) =>
             invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
     }
 
     public class YieldInstruction { }
@@ -277,39 +265,11 @@ namespace UnityEngine {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
-    public sealed class WaitForSecondsRealtime : YieldInstruction {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float time) => seconds = time;
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
 
     public class AsyncOperation : YieldInstruction {
         volatile bool done;
         public bool isDone => done;
-        public float progress => done ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        /// <summary>Marks the operation done; callers on the main thread also raise completed.</summary>
-        protected internal void SetDone() { done = true; completed?.Invoke(this); }
-        protected internal void SetDoneFromWorker() => done = true;
+        protected internal void SetDone() => done = true;
     }
 }

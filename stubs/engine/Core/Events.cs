@@ -6,15 +6,12 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase {
         internal readonly List<Delegate> persistent = new List<Delegate>();
         internal readonly List<Delegate> runtime = new List<Delegate>();
 
-        public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => runtime.Clear();
         internal void AddPersistent(Delegate d) => persistent.Add(d);
 
@@ -43,29 +40,12 @@ namespace UnityEngine.Events {
     [Serializable]
     public class UnityEvent : UnityEventBase {
         public void AddListener(UnityAction call) => runtime.Add(call);
-        public void RemoveListener(UnityAction call) => runtime.Remove(call);
         public void Invoke() => InvokeAll();
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase {
-        public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
         public void Invoke(T0 arg0) => InvokeAll(arg0);
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase {
-        public void AddListener(UnityAction<T0, T1> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => runtime.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(arg0, arg1);
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase {
-        public void AddListener(UnityAction<T0, T1, T2> call) => runtime.Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => runtime.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(arg0, arg1, arg2);
     }
 }
 

@@ -22,21 +22,13 @@ namespace UnityEngine {
             Engine.Objects.Add(this);
             foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
-        internal GameObject(string name, Transform transform) {
-            this.name = name;
-            transformValue = transform;
-            transform.gameObjectValue = this;
-            components.Add(transform);
-        }
 
         public Transform transform => transformValue;
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy);
         public string tag { get => tagValue; set => tagValue = value; }
         public int layer { get; set; }
         public bool isStatic { get; set; }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public void SetActive(bool value) {
             if (activeSelfValue == value) return;
@@ -94,13 +86,8 @@ namespace UnityEngine {
         public void SendMessage(string methodName, object value = null) {
             foreach (var c in components.ToArray()) if (!c.destroyed) Engine.CallMessage(c, methodName, value);
         }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => SendMessage(methodName, value);
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             Engine.Objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tagValue == tag).ToArray();
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject Find(string name) => Engine.Objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

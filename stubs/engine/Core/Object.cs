@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine.Object: names, Unity's null semantics for destroyed objects, Destroy and Instantiate.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine {
     public class Object {
@@ -24,7 +22,6 @@ namespace UnityEngine {
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => instanceId;
-        public override string ToString() => $"{name} ({GetType().FullName})";
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) {
@@ -34,7 +31,6 @@ namespace UnityEngine {
             obj.destroyQueued = true;
             Engine.QueueDestroy(obj);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -43,20 +39,7 @@ namespace UnityEngine {
 
         public static T Instantiate<T>(T original) where T : Object => (T)Serializer.Instantiate(original, null, null, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Serializer.Instantiate(original, parent, null, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Serializer.Instantiate(original, parent, null, null, instantiateInWorldSpace);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Serializer.Instantiate(original, null, position, rotation, true);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Serializer.Instantiate(original, parent, position, rotation, true);
-        public static Object Instantiate(Object original) => Serializer.Instantiate(original, null, null, null, false);
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object {
-            var found = new List<T>();
-            foreach (var go in Engine.Objects)
-                if (!go.destroyed && go.activeInHierarchy) {
-                    if (go is T t) found.Add(t);
-                    foreach (var c in go.components) if (c is T tc && !c.destroyed) found.Add(tc);
-                }
-            return found.ToArray();
-        }
     }
 }

@@ -5,12 +5,8 @@ using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.SceneManagement {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded => name != null;
     }
 
     public static class SceneManager {
@@ -22,10 +18,8 @@ namespace UnityEngine.SceneManagement {
         /// <summary>The build list: scene names in build-index order.</summary>
         public static List<string> BuildList { get; } = new List<string>();
         public static void RegisterBuilder(string sceneName, Action build) => builders[sceneName] = build;
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() => active;
-        public static int sceneCountInBuildSettings => BuildList.Count;
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(BuildList[sceneBuildIndex]);
         public static AsyncOperation LoadSceneAsync(string sceneName) {
@@ -34,9 +28,7 @@ namespace UnityEngine.SceneManagement {
             pending = (sceneName, op);
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName);
         public static void LoadScene(string sceneName) => Load(sceneName, null);
-        public static void LoadScene(int sceneBuildIndex) => Load(BuildList[sceneBuildIndex], null);
 
         internal static void LoadPending() {
             if (pending == null) return;
@@ -48,11 +40,9 @@ namespace UnityEngine.SceneManagement {
         static void Load(string name, AsyncOperation op) {
             foreach (var go in Engine.AllObjects.ToArray())
                 if (go.transform.parent == null && !go.persistent) Engine.DestroyNow(go);
-            active = new Scene { name = name, buildIndex = BuildList.IndexOf(name) };
-            Time.levelLoadTime = Time.time;
+            active = new Scene { name = name };
             Engine.Build(builders[name]);
             op?.SetDone();
-            sceneLoaded?.Invoke(active, LoadSceneMode.Single);
             if (!initialised) {
                 initialised = true;
                 foreach (var m in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetName().Name == "Assembly-CSharp")

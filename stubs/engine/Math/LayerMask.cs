@@ -24,19 +24,5 @@ namespace UnityEngine {
             if (BuiltIn.TryGetValue(layerName, out int layer)) return layer;
             return Layers.TryGetValue(layerName, out layer) ? layer : -1;
         }
-        public static string LayerToName(int layer) {
-            foreach (var kv in BuiltIn) if (kv.Value == layer) return kv.Key;
-            foreach (var kv in Layers) if (kv.Value == layer) return kv.Key;
-            return "";
-        }
-        public static int GetMask(params string[] layerNames) {
-            if (layerNames == null) throw new ArgumentNullException(nameof(layerNames));
-            int mask = 0;
-            foreach (var name in layerNames) {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

@@ -2,13 +2,11 @@
 using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements {
-    public enum BannerPosition { TOP_LEFT, TOP_CENTER, TOP_RIGHT, BOTTOM_LEFT, BOTTOM_CENTER, BOTTOM_RIGHT, CENTER }
+    public enum BannerPosition { BOTTOM_CENTER, CENTER }
 
     public static class Advertisement {
         static readonly HashSet<string> loaded = new HashSet<string>();
-        public static bool isInitialized { get; private set; }
 
-        public static void Initialize(string gameId, bool testMode = false) => isInitialized = true;
         public static void Load(string placementId) => loaded.Add(placementId);
         public static bool IsReady(string placementId) => loaded.Contains(placementId);
         public static void Show(string placementId) {

@@ -4,12 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public enum LeanTweenType {
-    notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic,
-    easeInQuart, easeOutQuart, easeInOutQuart, easeInQuint, easeOutQuint, easeInOutQuint,
-    easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo,
-    easeInCirc, easeOutCirc, easeInOutCirc, easeInBounce, easeOutBounce, easeInOutBounce,
-    easeInBack, easeOutBack, easeInOutBack, easeInElastic, easeOutElastic, easeInOutElastic,
-    easeSpring, easeShake, punch, once, clamp, pingPong, animationCurve
+    easeOutQuad, easeInQuad
 }
 
 public class LTDescr {
@@ -28,10 +23,9 @@ public class LTDescr {
     public float time { get; private set; }
     public float delay { get; private set; }
     public bool useEstimatedTime { get; private set; }
-    public LeanTweenType tweenType { get; private set; } = LeanTweenType.linear;
     internal Action onComplete;
 
-    public LTDescr setEase(LeanTweenType easeType) { tweenType = easeType; return this; }
+    public LTDescr setEase(LeanTweenType easeType) { return this; }
     public LTDescr setDelay(float delay) { this.delay = delay; return this; }
     public LTDescr setIgnoreTimeScale(bool useUnScaledTime) { useEstimatedTime = useUnScaledTime; return this; }
     public LTDescr setOnComplete(Action onComplete) { this.onComplete = onComplete; return this; }

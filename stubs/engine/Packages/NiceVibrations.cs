@@ -1,9 +1,8 @@
-// Stand-in for MoreMountains.NiceVibrations: haptics are felt, not seen; it keeps the last one asked for.
+// Stand-in for MoreMountains.NiceVibrations: haptics are felt, not seen, so asking for one does nothing here.
 namespace MoreMountains.NiceVibrations {
-    public enum HapticTypes { Selection, Success, Warning, Failure, LightImpact, MediumImpact, HeavyImpact, RigidImpact, SoftImpact, None }
+    public enum HapticTypes { Selection, Failure }
 
     public static class MMVibrationManager {
-        public static HapticTypes LastHaptic { get; private set; } = HapticTypes.None;
-        public static void Haptic(HapticTypes type) => LastHaptic = type;
+        public static void Haptic(HapticTypes type) { }
     }
 }

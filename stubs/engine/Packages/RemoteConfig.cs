@@ -5,31 +5,15 @@ using System.IO;
 using System.Text.Json;
 
 namespace Unity.RemoteConfig {
-    public enum ConfigOrigin { Default, Cached, Remote }
-    public enum ConfigRequestStatus { None, Failed, Success, Pending }
-
-    public struct ConfigResponse {
-        public ConfigOrigin requestOrigin;
-        public ConfigRequestStatus status;
-        public Dictionary<string, object> body;
-    }
+    public struct ConfigResponse { }
 
     public class RuntimeConfig {
         internal readonly Dictionary<string, JsonElement> values = new Dictionary<string, JsonElement>();
-        public ConfigOrigin origin { get; internal set; } = ConfigOrigin.Default;
 
-        public bool HasKey(string key) => values.ContainsKey(key);
-        public string[] GetKeys() { var k = new string[values.Count]; values.Keys.CopyTo(k, 0); return k; }
         public float GetFloat(string key, float defaultValue = 0f) =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
         public int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
-        public long GetLong(string key, long defaultValue = 0) =>
-            values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt64(out long l) ? l : defaultValue;
-        public bool GetBool(string key, bool defaultValue = false) =>
-            values.TryGetValue(key, out var v) && (v.ValueKind == JsonValueKind.True || v.ValueKind == JsonValueKind.False) ? v.GetBoolean() : defaultValue;
-        public string GetString(string key, string defaultValue = "") =>
-            values.TryGetValue(key, out var v) ? (v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText()) : defaultValue;
     }
 
     public static class ConfigManager {
@@ -49,18 +33,12 @@ namespace Unity.RemoteConfig {
 
         // Fetches at once: FetchCompleted is raised before this returns.
         public static void FetchConfigs<T, T2>(T userAttributes, T2 appAttributes) where T : struct where T2 : struct {
-            var response = new ConfigResponse { requestOrigin = ConfigOrigin.Remote, status = ConfigRequestStatus.Failed, body = new Dictionary<string, object>() };
             var config = new RuntimeConfig();
             try {
                 var text = ReadConfigText();
                 if (text != null) {
                     using var doc = JsonDocument.Parse(text);
-                    foreach (var p in doc.RootElement.EnumerateObject()) {
-                        config.values[p.Name] = p.Value.Clone();
-                        response.body[p.Name] = p.Value.ToString();
-                    }
-                    config.origin = ConfigOrigin.Remote;
-                    response.status = ConfigRequestStatus.Success;
+                    foreach (var p in doc.RootElement.EnumerateObject()) config.values[p.Name] = p.Value.Clone();
                     appConfig = config;
                 } else {
                     UnityEngine.Debug.LogWarning($"Remote config: {FileName} not found");
@@ -68,7 +46,7 @@ namespace Unity.RemoteConfig {
             } catch (Exception e) {
                 UnityEngine.Debug.LogWarning($"Remote config: {FileName} unreadable: {e.Message}");
             }
-            FetchCompleted?.Invoke(response);
+            FetchCompleted?.Invoke(new ConfigResponse());
         }
     }
 }

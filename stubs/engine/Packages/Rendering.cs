@@ -16,8 +16,6 @@ namespace UnityEngine.Rendering {
             return false;
         }
 
-        public bool Has<T>() where T : VolumeComponent => TryGet<T>(out _);
-
         public T Add<T>(bool overrides = false) where T : VolumeComponent {
             var c = CreateInstance<T>();
             components.Add(c);
@@ -26,8 +24,6 @@ namespace UnityEngine.Rendering {
     }
 
     public class Volume : MonoBehaviour {
-        public bool isGlobal = true;
-        public float weight = 1f;
         public VolumeProfile sharedProfile;
         VolumeProfile instanceProfile;
 
@@ -44,7 +40,7 @@ namespace UnityEngine.Rendering {
 
 namespace UnityEngine.Rendering.Universal {
     public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing }
-    public enum AntialiasingQuality { Low, Medium, High }
+    public enum AntialiasingQuality { Low, High }
 
     public class UniversalAdditionalCameraData : MonoBehaviour {
         public AntialiasingMode antialiasing { get; set; } = AntialiasingMode.None;
@@ -60,8 +56,7 @@ namespace UnityEngine.Rendering.Universal {
     public sealed class MotionBlur : VolumeComponent { }
 
     public abstract class ScriptableRendererFeature : ScriptableObject {
-        public bool isActive { get; private set; } = true;
         public abstract void Create();
-        public void SetActive(bool active) => isActive = active;
+        public void SetActive(bool active) { }
     }
 }

@@ -3,16 +3,8 @@
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
-
     public class PhysicMaterial : Object {
         public PhysicMaterial() { }
-        public PhysicMaterial(string name) { this.name = name; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
-        public PhysicMaterialCombine frictionCombine { get; set; }
-        public PhysicMaterialCombine bounceCombine { get; set; }
     }
 
     public abstract class Collider : Component {
@@ -28,13 +20,6 @@ namespace UnityEngine {
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
         public Rigidbody attachedRigidbody => gameObject == null ? null : gameObject.GetComponentInParent<Rigidbody>();
-        public Bounds bounds {
-            get {
-                if (!UpdateWorld()) return new Bounds(transform.position, Vector3.zero);
-                var b = worldBounds;
-                return new Bounds(new Vector3((b.x0 + b.x1) / 2, (b.y0 + b.y1) / 2, (b.z0 + b.z1) / 2), new Vector3(b.x1 - b.x0, b.y1 - b.y0, b.z1 - b.z0));
-            }
-        }
 
         internal bool Live => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
 

@@ -1,40 +1,19 @@
-// Stand-in for UnityEngine.Physics, Collision, ContactPoint and RaycastHit: a small replacement engine (PhysicsWorld)
+// Stand-in for UnityEngine.Physics, Collision and RaycastHit: a small replacement engine (PhysicsWorld)
 // over axis-aligned boxes, run after each fixed step's FixedUpdate pass.
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-
-    public struct ContactPoint {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
-        public float separation { get; internal set; }
-    }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public class Collision {
-        internal ContactPoint[] contactArray;
         public Collider collider { get; internal set; }
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider?.gameObject;
         public Rigidbody rigidbody { get; internal set; }
-        public Transform transform => rigidbody != null ? rigidbody.transform : collider?.transform;
-        public Vector3 relativeVelocity { get; internal set; }
-        public Vector3 impulse { get; internal set; }
-        public ContactPoint[] contacts => (ContactPoint[])contactArray.Clone();
-        public int contactCount => contactArray.Length;
-        public ContactPoint GetContact(int index) => contactArray[index];
-        public int GetContacts(ContactPoint[] contacts) {
-            int n = Mathf.Min(contacts.Length, contactArray.Length);
-            System.Array.Copy(contactArray, contacts, n);
-            return n;
-        }
     }
 
     public struct RaycastHit {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider == null ? null : collider.attachedRigidbody;
         public Transform transform { get { var rb = rigidbody; return rb != null ? rb.transform : collider?.transform; } }
@@ -52,10 +31,6 @@ namespace UnityEngine {
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             PhysicsWorld.Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            PhysicsWorld.Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
@@ -86,8 +61,6 @@ namespace UnityEngine {
 
         class Contact {
             public Collider a, b;
-            public Vector3 velocityA, velocityB;
-            public readonly List<ContactPoint> points = new List<ContactPoint>();   // normals point from b towards a
         }
 
         internal static void Register(Rigidbody rb) { bodies.Add(rb); Hook(); }
@@ -192,7 +165,7 @@ namespace UnityEngine {
                             Box now = ob.box.Shift(dx, dy, dz);
                             float gap = d > 0 ? box.Lo(a) - now.Hi(a) : now.Lo(a) - box.Hi(a);
                             if (Mathf.Abs(gap) <= Eps && now.Overlap(box, b1) > Eps && now.Overlap(box, b2) > Eps)
-                                AddContact(rb, ob.c, c, now, box, a, d > 0 ? -1f : 1f, v);
+                                AddContact(ob.c, c);
                         }
                     }
                 }
@@ -216,7 +189,7 @@ namespace UnityEngine {
                             if (Get(v, best) * bestSign < 0) v = Set(v, best, 0f);
                             now = ob.box.Shift(dx, dy, dz);
                         }
-                        AddContact(rb, ob.c, c, now, box, best, bestSign, v);
+                        AddContact(ob.c, c);
                     }
                 }
                 rb.velocity = v;
@@ -237,18 +210,9 @@ namespace UnityEngine {
             }
         }
 
-        static void AddContact(Rigidbody rb, Collider self, Collider other, Box selfBox, Box otherBox, int axis, float sign, Vector3 v) {
+        static void AddContact(Collider self, Collider other) {
             var key = Key(self, other);
-            if (!contacts.TryGetValue(key, out var contact)) {
-                var otherBody = other.owner;
-                contacts[key] = contact = new Contact { a = self, b = other, velocityA = v, velocityB = otherBody != null ? otherBody.velocity : Vector3.zero };
-            }
-            var centre = new Vector3((Mathf.Max(selfBox.x0, otherBox.x0) + Mathf.Min(selfBox.x1, otherBox.x1)) / 2,
-                (Mathf.Max(selfBox.y0, otherBox.y0) + Mathf.Min(selfBox.y1, otherBox.y1)) / 2,
-                (Mathf.Max(selfBox.z0, otherBox.z0) + Mathf.Min(selfBox.z1, otherBox.z1)) / 2);
-            var point = Set(centre, axis, sign > 0 ? otherBox.Hi(axis) : otherBox.Lo(axis));
-            var normal = Axis(axis, ReferenceEquals(contact.a, self) ? sign : -sign);
-            contact.points.Add(new ContactPoint { point = point, normal = normal, thisCollider = contact.a, otherCollider = contact.b });
+            if (!contacts.ContainsKey(key)) contacts[key] = new Contact { a = self, b = other };
         }
 
         static void SendEvents() {
@@ -265,13 +229,8 @@ namespace UnityEngine {
         }
 
         static void SendCollision(Contact c, string message) {
-            var forA = new Collision { collider = c.b, rigidbody = c.b.owner, relativeVelocity = c.velocityA - c.velocityB, contactArray = c.points.ToArray() };
-            var mirrored = new ContactPoint[c.points.Count];
-            for (int i = 0; i < mirrored.Length; i++) {
-                var p = c.points[i];
-                mirrored[i] = new ContactPoint { point = p.point, normal = Vector3.zero - p.normal, thisCollider = c.b, otherCollider = c.a };
-            }
-            var forB = new Collision { collider = c.a, rigidbody = c.a.owner, relativeVelocity = c.velocityB - c.velocityA, contactArray = mirrored };
+            var forA = new Collision { collider = c.b, rigidbody = c.b.owner };
+            var forB = new Collision { collider = c.a, rigidbody = c.a.owner };
             Deliver(c.a, message, forA);
             Deliver(c.b, message, forB);
         }
@@ -309,7 +268,7 @@ namespace UnityEngine {
                 foreach (var part in c.worldParts) {
                     if (!Slab(origin, dir, part, best, out float t, out int axis)) continue;
                     best = t; found = true;
-                    hitInfo = new RaycastHit { point = origin + dir * t, normal = Axis(axis, Get(dir, axis) > 0 ? -1f : 1f), distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = origin + dir * t, normal = Axis(axis, Get(dir, axis) > 0 ? -1f : 1f), collider = c };
                 }
             }
             return found;

@@ -1,28 +1,18 @@
 // Stand-in for UnityEngine.Light, ParticleSystem, RenderSettings, QualitySettings, Cursor and Gizmos: plain, they keep the values the code sets.
 namespace UnityEngine {
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Directional }
+    public enum LightShadows { None }
 
     public class Light : Behaviour {
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
         public LightType type { get; set; } = LightType.Directional;
         public LightShadows shadows { get; set; } = LightShadows.None;
-        public float range { get; set; } = 10f;
     }
 
     public class ParticleSystem : Component {
-        public bool isPlaying { get; private set; }
         public MainModule main => new MainModule(this);
         Color startColorValue = Color.white;
         Gradient startGradientValue;
-
-        public void Play() => Play(true);
-        public void Play(bool withChildren) => isPlaying = true;
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) => isPlaying = false;
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
 
         public struct MainModule {
             readonly ParticleSystem system;
@@ -36,9 +26,7 @@ namespace UnityEngine {
         public struct MinMaxGradient {
             public Color color { get; set; }
             public Gradient gradient { get; set; }
-            public MinMaxGradient(Color color) { this.color = color; gradient = null; }
             public MinMaxGradient(Gradient gradient) { color = Color.white; this.gradient = gradient; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
     }
@@ -46,7 +34,6 @@ namespace UnityEngine {
     public static class RenderSettings {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static Material skybox { get; set; }
-        public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
     }
 
@@ -54,11 +41,10 @@ namespace UnityEngine {
         public static int vSyncCount { get; set; } = 1;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor {
         public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
-        public static bool visible { get; set; } = true;
     }
 
     public static class Gizmos {
