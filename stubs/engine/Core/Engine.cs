@@ -113,6 +113,7 @@ namespace UnityEngine {
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.timeScale > 0) {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
+                Time.fixedTime += Time.fixedDeltaTime;
                 CallAll("FixedUpdate");
                 FixedStep?.Invoke();
                 Time.inFixedStep = false;

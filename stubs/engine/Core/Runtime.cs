@@ -12,6 +12,7 @@ namespace UnityEngine {
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedTime { get; internal set; }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
@@ -23,7 +24,7 @@ namespace UnityEngine {
             time += frameDelta;
         }
         internal static void Reset() {
-            time = unscaledDeltaTime = frameDelta = 0;
+            time = unscaledDeltaTime = frameDelta = fixedTime = 0;
             timeScale = 1; fixedDeltaTime = 0.02f; inFixedStep = false;
         }
     }
