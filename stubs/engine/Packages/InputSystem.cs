@@ -9,7 +9,7 @@ namespace UnityEngine.InputSystem {
 
     // The keyboard, mouse and touch state the host presses and releases by control name ("space", "a", "leftButton", "touch1/press", ...).
     public static class InputControls {
-        class ControlState { public bool pressed; public int pressFrame = -1, releaseFrame = -1; }
+        class ControlState { public bool pressed; public int pressFrame = -1; }
         static readonly Dictionary<string, ControlState> controls = new Dictionary<string, ControlState>(StringComparer.OrdinalIgnoreCase);
         internal static readonly List<InputAction> EnabledActions = new List<InputAction>();
         static Vector2 mouseDelta, scrollDelta;
@@ -17,8 +17,6 @@ namespace UnityEngine.InputSystem {
         static bool hooked;
 
         public static Vector2 MousePosition { get; private set; } = new Vector2(Screen.width / 2f, Screen.height / 2f);
-        public static Vector2 MouseDelta => mouseDelta;
-        public static Vector2 ScrollDelta => scrollDelta;
 
         // "<Keyboard>/space" names the control "space", "<Touchscreen>/touch1/press" names "touch1/press".
         public static string ControlName(string path) {
@@ -46,13 +44,11 @@ namespace UnityEngine.InputSystem {
             var s = State(control);
             if (!s.pressed) return;
             s.pressed = false;
-            s.releaseFrame = Time.frameCount + 1;
             Changed(ControlName(control));
         }
 
         public static bool IsPressed(string control) => controls.TryGetValue(ControlName(control), out var s) && s.pressed;
         public static bool WasPressedThisFrame(string control) => controls.TryGetValue(ControlName(control), out var s) && s.pressFrame == Time.frameCount;
-        public static bool WasReleasedThisFrame(string control) => controls.TryGetValue(ControlName(control), out var s) && s.releaseFrame == Time.frameCount;
 
         // Moves the pointer to a screen pixel; the move is the mouse delta of the next frame.
         public static void MoveMouse(float x, float y) {
@@ -116,24 +112,16 @@ namespace UnityEngine.InputSystem {
 
         public struct CallbackContext {
             readonly object value;
-            internal CallbackContext(InputAction action, InputActionPhase phase, object value) { this.action = action; this.phase = phase; this.value = value; }
-            public InputAction action { get; }
+            internal CallbackContext(InputActionPhase phase, object value) { this.phase = phase; this.value = value; }
             public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value);
         }
 
-        public struct BindingSyntax {
-            readonly InputAction action;
-            internal BindingSyntax(InputAction action) => this.action = action;
-        }
+        public struct BindingSyntax { }
 
         public struct CompositeSyntax {
-            readonly InputAction action;
             readonly Binding binding;
-            internal CompositeSyntax(InputAction action, object binding) { this.action = action; this.binding = (Binding)binding; }
+            internal CompositeSyntax(object binding) => this.binding = (Binding)binding;
             public CompositeSyntax With(string name, string binding, string groups = null, string processors = null) {
                 this.binding.parts.Add((name, InputControls.ControlName(binding)));
                 return this;
@@ -146,15 +134,12 @@ namespace UnityEngine.InputSystem {
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null,
             string interactions = null, string processors = null, string expectedControlType = null) {
-            this.name = name ?? "";
             this.type = type;
             this.expectedControlType = expectedControlType;
             if (binding != null) AddBinding(binding);
         }
 
-        public string name { get; }
         public InputActionType type { get; }
-        public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
 
@@ -164,14 +149,14 @@ namespace UnityEngine.InputSystem {
 
         public BindingSyntax AddBinding(string path, string interactions = null, string groups = null, string processors = null) {
             bindings.Add(new Binding { control = InputControls.ControlName(path) });
-            return new BindingSyntax(this);
+            return new BindingSyntax();
         }
 
         // "1DAxis" (parts Negative/Positive) or "2DVector" (parts Up/Down/Left/Right).
         public CompositeSyntax AddCompositeBinding(string composite, string interactions = null, string processors = null) {
             var b = new Binding { composite = composite };
             bindings.Add(b);
-            return new CompositeSyntax(this, b);
+            return new CompositeSyntax(b);
         }
 
         public void Enable() {
@@ -190,10 +175,6 @@ namespace UnityEngine.InputSystem {
             currentValue = DefaultValue;
             InputControls.EnabledActions.Remove(this);
         }
-
-        public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(enabled ? currentValue : DefaultValue);
-
-        public override string ToString() => actionMap != null ? $"{actionMap.name}/{name}" : name;
 
         internal bool Uses(string control) => bindings.Any(b => b.composite == null
             ? string.Equals(b.control, control, StringComparison.OrdinalIgnoreCase)
@@ -254,7 +235,7 @@ namespace UnityEngine.InputSystem {
         void Raise(Action<CallbackContext> handlers, InputActionPhase newPhase, object value) {
             phase = newPhase;
             if (handlers == null) return;
-            var ctx = new CallbackContext(this, newPhase, value);
+            var ctx = new CallbackContext(newPhase, value);
             foreach (Action<CallbackContext> h in handlers.GetInvocationList()) {
                 try { h(ctx); } catch (Exception e) { Debug.LogException(e); }
             }
@@ -263,13 +244,12 @@ namespace UnityEngine.InputSystem {
 
     public class InputActionMap {
         readonly List<InputAction> actionList = new List<InputAction>();
-        public InputActionMap(string name = null) => this.name = name ?? "";
-        public string name { get; }
+        public InputActionMap(string name = null) { }
         public bool enabled => actionList.Count > 0 && actionList.All(a => a.enabled);
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null,
             string interactions = null, string processors = null, string groups = null, string expectedControlType = null) {
-            var action = new InputAction(name, type, binding, interactions, processors, expectedControlType) { actionMap = this };
+            var action = new InputAction(name, type, binding, interactions, processors, expectedControlType) ;
             actionList.Add(action);
             return action;
         }
@@ -283,31 +263,27 @@ namespace UnityEngine.InputSystem {
     public class InputDevice { }
 
     public abstract class InputControl<TValue> where TValue : struct {
-        internal InputControl(string name) => this.name = name;
-        public string name { get; }
         public abstract TValue ReadValue();
     }
 
     public class AxisControl : InputControl<float> {
         readonly Func<float> read;
-        internal AxisControl(string name, Func<float> read) : base(name) => this.read = read;
+        internal AxisControl(Func<float> read) => this.read = read;
         public override float ReadValue() => read();
     }
 
     public class Vector2Control : InputControl<Vector2> {
         readonly Func<Vector2> read;
-        internal Vector2Control(string name, Func<Vector2> read) : base(name) {
+        internal Vector2Control(Func<Vector2> read) {
             this.read = read;
-            x = new AxisControl("x", () => read().x);
-            y = new AxisControl("y", () => read().y);
+            x = new AxisControl(() => read().x);
         }
         public AxisControl x { get; }
-        public AxisControl y { get; }
         public override Vector2 ReadValue() => read();
     }
 
     public class Pointer : InputDevice {
-        public Vector2Control position { get; } = new Vector2Control("position", () => InputControls.MousePosition);
+        public Vector2Control position { get; } = new Vector2Control(() => InputControls.MousePosition);
     }
 
     public class Mouse : Pointer {
@@ -334,9 +310,6 @@ namespace UnityEngine.InputSystem {
 }
 
 namespace UnityEngine.InputSystem.EnhancedTouch {
-    public static class EnhancedTouchSupport {
-        public static bool enabled { get; private set; }
-        public static void Enable() => enabled = true;
-        public static void Disable() => enabled = false;
-    }
+    // Only the namespace is imported; nothing calls it.
+    public static class EnhancedTouchSupport { }
 }

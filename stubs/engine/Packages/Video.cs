@@ -16,21 +16,18 @@ namespace UnityEngine.Video {
         public string url { get; set; } = "";
         public VideoClip clip { get; set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
         double time;
 
         public event EventHandler loopPointReached;
 
         public void Play() {
-            if (!isPaused) time = 0;
+            time = 0;
             isPlaying = true;
-            isPaused = false;
             var what = source == VideoSource.Url ? url : (clip != null ? clip.name : "(no clip)");
             Debug.Log($"[Video] playing {what}");
         }
 
-        public void Pause() { if (isPlaying) { isPlaying = false; isPaused = true; } }
-        public void Stop() { isPlaying = false; isPaused = false; }
+        public void Stop() => isPlaying = false;
 
         void Update() {
             if (!isPlaying) return;
