@@ -121,6 +121,7 @@ public class LevelGenerator : MonoBehaviour
         {
             Destroy(gem.gameObject);
         }
+        gemPositions.Clear();
         SetupScene();
     }
 

@@ -186,6 +186,27 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void LevelGeneratorResetsAShortLevelManyTimesWhileLoggedIn()
+    {
+        GlobalManager.UserID = 7;
+        GlobalManager.IsLoggedIn = true;
+        Play(10, LevelSerializationEngine.Lightning, new Level { length = 40, tiles = new[] { Tile(0, 0, 0, 5), Tile(0, 0, 0, 6) } });
+        var generator = Host.Find<Generator>();
+        (LevelGenerator.CurrentLevelID, LevelGenerator.Engine, LevelGenerator.IsEditorPreview) = (10, LevelSerializationEngine.Lightning, false);
+        var levelGenerator = new GameObject("Level Generator").AddComponent<LevelGenerator>();
+        levelGenerator.floorSlice100 = generator.floorSlice100;
+        (levelGenerator.finishLine, levelGenerator.fireworksPrefab, levelGenerator.gem) = (generator.finishLine, generator.fireworksPrefab, generator.gem);
+        (levelGenerator.player, levelGenerator.cam) = (generator.player, generator.camera);
+        (levelGenerator.titleLevelTitleText, levelGenerator.titleLevelAuthorText) = (generator.loadPopupTitle, generator.loadPopupAuthor);
+        Host.Step();
+        // One gem a generation on 21 cells (one z, x -10 to 10): a reset frees the cells of the gems it destroys.
+        var resets = Task.Run(() => { for (int i = 0; i < 25; i++) levelGenerator.Reset(); });
+        Assert.True(resets.Wait(TimeSpan.FromSeconds(10)));
+        Host.Step();
+        Assert.Equal(1, levelGenerator.transform.Find("Gems").childCount);
+    }
+
+    [Fact]
     public void OnATouchscreenASecondFingerJumps()
     {
         Application.platform = RuntimePlatform.Android;
