@@ -427,7 +427,7 @@ public class Player : MonoBehaviour
             rb.AddForce(jumpForce * -jumpAxis * Time.fixedDeltaTime, jumpForceMode);
         }
 
-        if (rb.velocity.y < 0)
+        if (rb.velocity.y * gravityMultiplier < 0)
         {
             rb.velocity +=
                 Vector3.up * Physics.gravity.y * (fallMultiplier - 1) * Time.fixedDeltaTime;

@@ -186,6 +186,28 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void AJumpUnderInvertedGravityReachesTheHeightOfANormalOne()
+    {
+        var ceiling = Enumerable.Range(0, 160).Select(z => Tile(0, 0, 6, (short)z));    // the runner rests under it once gravity turns
+        var player = Play(9, LevelSerializationEngine.Lightning, new Level { length = 200, jumping = true,
+            tiles = ceiling.Append(Tile(7, 0, 0, 60)).ToArray() });
+        float Jump()
+        {
+            float rest = player.transform.position.y, furthest = 0;
+            UnityEngine.InputSystem.InputControls.Press("space");
+            Host.Run(0.03f);
+            UnityEngine.InputSystem.InputControls.Release("space");
+            for (int i = 0; i < 90; i++) { Host.Step(); furthest = Mathf.Max(furthest, Mathf.Abs(player.transform.position.y - rest)); }
+            return furthest;
+        }
+        Host.Run(0.2f);
+        float normal = Jump();
+        Host.RunUntil(() => player.transform.position.z > 95);
+        Assert.Equal(new Vector3(0, 9.81f, 0), Physics.gravity);
+        Assert.Equal(normal, Jump(), 1);
+    }
+
+    [Fact]
     public void LevelGeneratorResetsAShortLevelManyTimesWhileLoggedIn()
     {
         GlobalManager.UserID = 7;
