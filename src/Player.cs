@@ -125,13 +125,16 @@ public class Player : MonoBehaviour
 
         controls.Player.TouchMovement.performed += ctx =>
         {
-            if (ctx.phase == InputActionPhase.Started)
+            // The pass-through press performs with 1 when the finger goes down and with 0 when it lifts.
+            if (ctx.ReadValue<float>() == 1)
             {
+                overrideTouchPosition = false;
                 lastTouchPosition = -1;
             }
 
-            if (ctx.phase == InputActionPhase.Canceled)
+            if (ctx.ReadValue<float>() == 0)
             {
+                overrideTouchPosition = true;
                 lastTouchPosition = -1;
             }
         };
