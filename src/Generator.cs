@@ -618,6 +618,7 @@ public class Generator : MonoBehaviour
         {
             Destroy(tile);
         }
+        tileEntities.Clear();
 
         chunkUpdater.Reset();
         StartCoroutine(GenerateLevel2());

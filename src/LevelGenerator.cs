@@ -117,6 +117,7 @@ public class LevelGenerator : MonoBehaviour
         {
             Destroy(obj);
         }
+        tileEntities.Clear();
         foreach (Transform gem in gemParent)
         {
             Destroy(gem.gameObject);
@@ -377,6 +378,7 @@ public class LevelGenerator : MonoBehaviour
             GameObject collection = new GameObject();
             collection.name = $"Collection [{block.Key}]";
             collection.transform.parent = transform;
+            tileEntities.Add(collection);
             foreach (Vector3Int position in block.Value.Item2)
             {
                 // Create the object itself
