@@ -222,7 +222,7 @@ public class GameEvents : MonoBehaviour
 
         Player.PreviousGemCount = player.gemCount;
 
-        UnityWebRequest www = UnityWebRequest.Post(GlobalManager.ServerAccountsPHP, form);
+        using UnityWebRequest www = UnityWebRequest.Post(GlobalManager.ServerAccountsPHP, form);
         yield return www.SendWebRequest();
 
         if (www.isNetworkError || www.isHttpError)

@@ -112,7 +112,7 @@ public class OnlineManager : MonoBehaviour
         data["cmdhash"] = GenerateCmdHash(action, cmdHashTarget, data); //hell yeah cmd hash baby.
 
         if (GlobalManager.EnableConsoleOutput) print("SENDING DATA: " + data.ToDebugString());
-        var request = UnityWebRequest.Post(GlobalManager.ServerPHP, data);
+        using var request = UnityWebRequest.Post(GlobalManager.ServerPHP, data);
 
         // The coroutine resumes here once the request has finished or failed.
         yield return request.SendWebRequest();
@@ -170,7 +170,7 @@ public class OnlineManager : MonoBehaviour
         foreach (var keyPair in data) form.AddField(keyPair.Key, keyPair.Value);
         form.AddBinaryData(binaryData.Item1, binaryData.Item2);
 
-        var request = UnityWebRequest.Post(GlobalManager.ServerPHP, form);
+        using var request = UnityWebRequest.Post(GlobalManager.ServerPHP, form);
 
         yield return request.SendWebRequest();
 

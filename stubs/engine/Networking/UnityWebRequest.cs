@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking {
-    public class UnityWebRequest {
+    public class UnityWebRequest : IDisposable {
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -67,6 +67,9 @@ namespace UnityEngine.Networking {
             }
             operation.Finish();
         }
+
+        // Nothing native to release here; the scripts dispose their requests as Unity asks.
+        public void Dispose() { }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation {
