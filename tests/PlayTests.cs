@@ -186,6 +186,49 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void AJumpUnderInvertedGravityReachesTheHeightOfANormalOne()
+    {
+        var ceiling = Enumerable.Range(0, 160).Select(z => Tile(0, 0, 6, (short)z));    // the runner rests under it once gravity turns
+        var player = Play(9, LevelSerializationEngine.Lightning, new Level { length = 200, jumping = true,
+            tiles = ceiling.Append(Tile(7, 0, 0, 60)).ToArray() });
+        float Jump()
+        {
+            float rest = player.transform.position.y, furthest = 0;
+            UnityEngine.InputSystem.InputControls.Press("space");
+            Host.Run(0.03f);
+            UnityEngine.InputSystem.InputControls.Release("space");
+            for (int i = 0; i < 90; i++) { Host.Step(); furthest = Mathf.Max(furthest, Mathf.Abs(player.transform.position.y - rest)); }
+            return furthest;
+        }
+        Host.Run(0.2f);
+        float normal = Jump();
+        Host.RunUntil(() => player.transform.position.z > 95);
+        Assert.Equal(new Vector3(0, 9.81f, 0), Physics.gravity);
+        Assert.Equal(normal, Jump(), 1);
+    }
+
+    [Fact]
+    public void LevelGeneratorResetsAShortLevelManyTimesWhileLoggedIn()
+    {
+        GlobalManager.UserID = 7;
+        GlobalManager.IsLoggedIn = true;
+        Play(10, LevelSerializationEngine.Lightning, new Level { length = 40, tiles = new[] { Tile(0, 0, 0, 5), Tile(0, 0, 0, 6) } });
+        var generator = Host.Find<Generator>();
+        (LevelGenerator.CurrentLevelID, LevelGenerator.Engine, LevelGenerator.IsEditorPreview) = (10, LevelSerializationEngine.Lightning, false);
+        var levelGenerator = new GameObject("Level Generator").AddComponent<LevelGenerator>();
+        levelGenerator.floorSlice100 = generator.floorSlice100;
+        (levelGenerator.finishLine, levelGenerator.fireworksPrefab, levelGenerator.gem) = (generator.finishLine, generator.fireworksPrefab, generator.gem);
+        (levelGenerator.player, levelGenerator.cam) = (generator.player, generator.camera);
+        (levelGenerator.titleLevelTitleText, levelGenerator.titleLevelAuthorText) = (generator.loadPopupTitle, generator.loadPopupAuthor);
+        Host.Step();
+        // One gem a generation on 21 cells (one z, x -10 to 10): a reset frees the cells of the gems it destroys.
+        var resets = Task.Run(() => { for (int i = 0; i < 25; i++) levelGenerator.Reset(); });
+        Assert.True(resets.Wait(TimeSpan.FromSeconds(10)));
+        Host.Step();
+        Assert.Equal(1, levelGenerator.transform.Find("Gems").childCount);
+    }
+
+    [Fact]
     public void OnATouchscreenASecondFingerJumps()
     {
         Application.platform = RuntimePlatform.Android;
