@@ -57,7 +57,9 @@ namespace UnityEngine {
     public static class Screen {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
+        /// <summary>The monitor's resolution; a windowed player's size (width, height) changes apart from it.</summary>
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
     }
 
     /// <summary>Kept in a file in persistentDataPath, written on Save() and on quit.</summary>
@@ -126,9 +128,10 @@ namespace UnityEngine {
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute {
         public RequireComponent(Type requiredComponent) { }
     }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
     [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute {
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+        public RuntimeInitializeLoadType loadType { get; }
     }
 }
 

@@ -41,18 +41,23 @@ namespace UnityEngine.SceneManagement {
             foreach (var go in Engine.AllObjects.ToArray())
                 if (go.transform.parent == null && !go.persistent) Engine.DestroyNow(go);
             active = new Scene { name = name };
+            bool first = !initialised;
+            initialised = true;
+            if (first) RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
             Engine.Build(builders[name]);
             op?.SetDone();
-            if (!initialised) {
-                initialised = true;
-                foreach (var m in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetName().Name == "Assembly-CSharp")
-                             .SelectMany(a => a.GetTypes()).SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                             .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
-                    m.Invoke(null, null);
-            }
+            if (first) RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
-        /// <summary>Forgets the active and pending scene (for tests).</summary>
-        public static void Reset() { pending = null; active = default; }
+        /// <summary>The game's [RuntimeInitializeOnLoadMethod] methods of one load type, run once around the first scene load.</summary>
+        static void RunInitializers(RuntimeInitializeLoadType type) {
+            foreach (var m in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetName().Name == "Assembly-CSharp")
+                         .SelectMany(a => a.GetTypes()).SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                         .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == type))
+                m.Invoke(null, null);
+        }
+
+        /// <summary>Forgets the active and pending scene, so the next load is a first start again (for tests).</summary>
+        public static void Reset() { pending = null; active = default; initialised = false; }
     }
 }

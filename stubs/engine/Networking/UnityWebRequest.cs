@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking {
-    public class UnityWebRequest {
+    public class UnityWebRequest : IDisposable {
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -28,6 +28,9 @@ namespace UnityEngine.Networking {
         public bool isHttpError { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
+
+        // Nothing native to release here; the game disposes each request as Unity asks.
+        public void Dispose() { }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer());
 
