@@ -124,4 +124,57 @@ public class MenuContentTests : IDisposable
             Directory.GetFiles(GlobalManager.BackgroundVideoCachePath).OrderBy(p => p));
         Assert.Equal((VideoSource.Url, Cached(urls[0], ".mp4")), (player.source, player.url));
     }
+
+    [Fact]
+    public void OnAndroidTheFirstSceneKeepsTheMobileUiAndItsEvents()
+    {
+        Application.platform = RuntimePlatform.Android;
+        try
+        {
+            Host.Load("GlassUI");
+            Host.Step();
+            Assert.Equal((GlassUIBase.UIMode.Mobile, "Mobile UI"), (GlassUIBase.LoadedUIMode, GlassUIEvents.Instance.name));
+        }
+        finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+    }
+
+    [Fact]
+    public void AnErrorPageForTheNewsStillSlidesThePanelInWithNoCards()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var errorPage = new System.Net.HttpListener();
+        errorPage.Prefixes.Add($"http://127.0.0.1:{port}/");
+        errorPage.Start();
+        errorPage.BeginGetContext(r =>
+        {
+            var c = errorPage.EndGetContext(r);
+            c.Response.StatusCode = 500;
+            c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html><body>Internal Server Error</body></html>"));
+            c.Response.Close();
+        }, null);
+        GlobalManager.ServerNewsPHP = $"http://127.0.0.1:{port}/content/getnewsfeed.php";
+        Host.Load("GlassUI");
+        var feed = Host.Find<NewsFeed>();
+        Host.RunUntil(() => feed.GetComponent<Canvas>().enabled);
+        Assert.Equal(0, feed.newsList.childCount);
+    }
+
+    [Fact]
+    public void ResizingTheWindowRefitsTheVideoQuad()
+    {
+        Host.Load("GlassUI");
+        Host.Step();
+        var quad = Host.Find<VideoQuadAutoSizer>().transform;
+        var before = quad.localScale;
+        Screen.SetResolution(2560, 1080, false);    // wider than the 16:9 video: it is fitted by width
+        try
+        {
+            Host.Run(0.1f);
+            Assert.True((quad.localScale - new Vector3(before.x * 4 / 3f, before.y * 4 / 3f, 1)).magnitude < 0.001f, quad.localScale.ToString());
+        }
+        finally { Screen.SetResolution(1920, 1080, false); }
+    }
 }

@@ -151,7 +151,7 @@ namespace TalbeNix.GlassUI.Custom
                 yield break;
             }
 
-            UnityWebRequest request =
+            using UnityWebRequest request =
                 UnityWebRequest.Get(GlobalManager.ServerBackgroundVideosPHP);
 
             yield return request.SendWebRequest();
@@ -292,11 +292,15 @@ namespace TalbeNix.GlassUI.Custom
                     yield break;
                 }
 
-                UnityWebRequest request =
+                using UnityWebRequest request =
                     UnityWebRequest.Get(url);
                 request.downloadHandler = new DownloadHandlerFile(path);
 
                 yield return request.SendWebRequest();
+
+                // A failed download is no video: drop what it wrote, so it is not played and stays to be downloaded
+                if (request.isHttpError || request.isNetworkError)
+                    File.Delete(path);
             }
             
             print("Video download finished : " + url);

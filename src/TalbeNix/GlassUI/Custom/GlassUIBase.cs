@@ -25,7 +25,7 @@ namespace TalbeNix.GlassUI.Custom
             Uninitialised
         }
         
-        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void Init()
         {
             LoadedUIMode = UIMode.Uninitialised;

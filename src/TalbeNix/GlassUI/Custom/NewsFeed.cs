@@ -40,12 +40,12 @@ namespace TalbeNix.GlassUI.Custom
 
         IEnumerator LoadNews()
         {
-            UnityWebRequest www = UnityWebRequest.Get(GlobalManager.ServerNewsPHP);
+            using UnityWebRequest www = UnityWebRequest.Get(GlobalManager.ServerNewsPHP);
             yield return www.SendWebRequest();
 
             // Items are separated by "<br>"; empty entries are dropped, so a trailing separator
-            // adds no card.
-            string[] news = www.downloadHandler.text.Trim().Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
+            // adds no card. A failed request adds none either.
+            string[] news = www.isNetworkError || www.isHttpError ? new string[0] : www.downloadHandler.text.Trim().Split(new string[] { "<br>" }, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < news.Length; i++)
             {

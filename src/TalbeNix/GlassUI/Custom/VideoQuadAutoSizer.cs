@@ -40,7 +40,7 @@ namespace TalbeNix.GlassUI.Custom
         void Start()
         {
             camera = Camera.main;
-            res = Screen.currentResolution;
+            res = new Resolution { width = Screen.width, height = Screen.height };
             // videoHeight must be nonzero, or the aspect becomes infinite or NaN.
             videoAspect = videoWidth / videoHeight;
             UpdateQuadSize();
@@ -53,11 +53,11 @@ namespace TalbeNix.GlassUI.Custom
         {
             if (updateOnlyWhenResolutionChanged)
             {
-                if (res.width != Screen.currentResolution.width || res.height != Screen.currentResolution.height)
+                if (res.width != Screen.width || res.height != Screen.height)
                 {
                     UpdateQuadSize();
                     // Stored after resizing so the same change does not resize again.
-                    res = Screen.currentResolution;
+                    res = new Resolution { width = Screen.width, height = Screen.height };
                 }
             }
             else
