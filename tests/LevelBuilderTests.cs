@@ -275,4 +275,23 @@ public class LevelBuilderTests : IDisposable
         Assert.Equal(File.ReadAllBytes(GlobalManager.CurrentWIPLevel), File.ReadAllBytes(Path.Combine(server.Data, "levels", "3.level")));
         Assert.StartsWith("3|7|Old Work|120|", File.ReadAllLines(Path.Combine(server.Data, "levels.txt")).Last());   // as the game posted it
     }
+
+    [Fact]
+    public void ReleasingTheLookButtonOverTheDrawerStillEndsTheLook()
+    {
+        NewLevel();
+        var rig = Host.Find<LevelBuilderCameraRig>().transform;
+        InputControls.MoveMouse(960, 540);
+        InputControls.Press("middleButton");
+        Host.Step();
+        InputControls.MoveMouse(200, 540);              // over the drawer
+        Host.Step();
+        InputControls.Release("middleButton");
+        Host.Step();
+        var rotation = rig.rotation;
+        InputControls.MoveMouse(1100, 700);             // back over the grid: the camera stays put and the indicator shows
+        Host.Run(0.1f);
+        Assert.Equal((CursorLockMode.None, rotation, true), (Cursor.lockState, rig.rotation, Host.Find<LevelBuilderPlacement>().buildIndicator.activeSelf));
+    }
 }
+

@@ -214,7 +214,8 @@ namespace TalbeNix.GlassUI.Custom
             if (string.IsNullOrEmpty(rawLength))
                 return;
 
-            int parsed = int.Parse(rawLength);
+            if (!int.TryParse(rawLength, out int parsed))
+                return;
             newLevelLength = Mathf.Clamp(parsed, 100, 5000);
 
             UpdateFloor();
@@ -416,6 +417,11 @@ namespace TalbeNix.GlassUI.Custom
             if (data.Item1.StartsWith("-"))
             {
                 print($"Error {data.Item1} : {data.Item2}");
+                GlassUIManager.Instance.blackoutPopup.SetContent("Server Error", "There was an error saving the level to the server. Error code: " + data.Item1, BlackoutPopupSeverity.Error, BlackoutPopupStyle.Ok,
+                    new UnityAction(() => {
+                        GlassUIManager.Instance.blackoutPopup.Hide();
+                    }), null);
+                GlassUIManager.Instance.blackoutPopup.Show();
                 yield break;
             }
 
@@ -440,6 +446,11 @@ namespace TalbeNix.GlassUI.Custom
             if (data.Item1.StartsWith("-"))
             {
                 print($"Error {data.Item1} : {data.Item2}");
+                GlassUIManager.Instance.blackoutPopup.SetContent("Server Error", "There was an error uploading the level to the server. Error code: " + data.Item1, BlackoutPopupSeverity.Error, BlackoutPopupStyle.Ok,
+                    new UnityAction(() => {
+                        GlassUIManager.Instance.blackoutPopup.Hide();
+                    }), null);
+                GlassUIManager.Instance.blackoutPopup.Show();
                 yield break;
             }
 

@@ -50,6 +50,11 @@ namespace TalbeNix.GlassUI.Custom
             SetupControls();
         }
 
+        private void OnEnable()
+        {
+            controls.Enable();
+        }
+
         private void OnDisable()
         {
             controls.Disable();
@@ -132,7 +137,7 @@ namespace TalbeNix.GlassUI.Custom
 
         private void EndRotation()
         {
-            if (eventSystem.IsPointerOverGameObject())
+            if (!look)
                 return;
 
             placement.forceDisablePlaceIndicator = false;

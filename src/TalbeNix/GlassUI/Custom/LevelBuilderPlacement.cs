@@ -74,6 +74,11 @@ namespace TalbeNix.GlassUI.Custom
 
         #region Controls
 
+        private void OnEnable()
+        {
+            controls.Enable();
+        }
+
         private void OnDisable()
         {
             controls.Disable();
