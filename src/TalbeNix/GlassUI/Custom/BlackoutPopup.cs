@@ -50,6 +50,7 @@ namespace TalbeNix.GlassUI.Custom
             }
 
             fullscreenTintImage.color = new Color(col.r, col.g, col.b, fullscreenAlpha);
+            tintImage.color = new Color(col.r, col.g, col.b, alpha);
 
             if (style == BlackoutPopupStyle.Ok)
             {
