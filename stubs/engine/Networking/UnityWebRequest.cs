@@ -29,9 +29,6 @@ namespace UnityEngine.Networking {
         public string error { get; private set; }
         public long responseCode { get; private set; }
 
-        // Nothing native to release here; the game disposes each request as Unity asks.
-        public void Dispose() { }
-
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer());
 
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields) {
