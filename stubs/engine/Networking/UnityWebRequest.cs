@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking {
-    public class UnityWebRequest {
+    public class UnityWebRequest : IDisposable {
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -38,6 +38,9 @@ namespace UnityEngine.Networking {
 
         public static UnityWebRequest Post(string uri, WWWForm formData) =>
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer()) { body = formData.ToContent };
+
+        // Holds no native handlers here: nothing to release.
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest() {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
