@@ -241,6 +241,25 @@ public class LevelBuilderTests : IDisposable
     }
 
     [Fact]
+    public void WipListStaysInPlaceOffTheOriginAndAFailedDownloadOpensNothing()
+    {
+        DataStructures.SerializeLevel(new Level { length = 100, tiles = new LevelTile[0] }, Path.Combine(server.Data, "wiplevels", "7-4.level"));
+        File.WriteAllText(Path.Combine(server.Data, "wiplevels.txt"), "7|4|Walled|100|0|2026-01-02 10:00:00|1\n");
+        var browser = WipPage();
+        browser.transform.root.position = new Vector3(960, 540, 0);     // a screen-space canvas sits at the screen's centre
+        browser.RefreshLevels();
+        Host.RunUntil(() => browser.list.childCount == 2 && !browser.loadingOverlay.activeSelf);
+        Assert.Equal(0, browser.list.localPosition.x);
+
+        File.Delete(Path.Combine(server.Data, "wiplevels", "7-4.level"));
+        UserView.Click("Walled");
+        var popup = GlassUIManager.Instance.blackoutPopup;
+        Host.RunUntil(() => popup.currentState == State.Shown);
+        Host.Run(0.5f);
+        Assert.Equal(("Download Error", "GlassUI"), (popup.titleText.text, SceneManager.GetActiveScene().name));
+    }
+
+    [Fact]
     public void UploadRefusesAnUncompletedLevelAndAnUnverifiedUserThenPostsTheFile()
     {
         var level = new Level { length = 120, tiles = new[] { new LevelTile(0, 2, 0, 30, null) } };

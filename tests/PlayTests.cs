@@ -73,6 +73,30 @@ public class PlayTests : IDisposable
         Assert.Equal("Server Error", popup.titleText.text);
         Assert.Contains("-1000", popup.contentText.text);
         Assert.False(popup.buttonTwo.gameObject.activeSelf);
+        Assert.False(Host.Find<LevelBrowser>("Levels Page").loadingOverlay.activeSelf);
+
+        Host.Load("GlassUI");
+        Host.Run(0.5f);
+        UserView.Click("My Levels");
+        popup = GlassUIManager.Instance.blackoutPopup;
+        Host.RunUntil(() => popup.currentState == State.Shown && popup.contentText.text.Contains("your levels"));
+        Assert.False(Host.Find<LevelBrowser>("WIP Levels Page").loadingOverlay.activeSelf);
+    }
+
+    [Fact]
+    public void ADatabaseWithoutAListStillListsAndAFailedDownloadShowsAnErrorAndRecordsNothing()
+    {
+        DataStructures.SerializeDownloadedLevels(new DownloadedLevelDatabase(), GlobalManager.DownloadedLevelsDB);
+        var browser = OpenLevels();
+        Assert.Equal(new[] { "The Wall", "Side Steps" }, Listed(browser));
+
+        File.Delete(Path.Combine(server.Data, "levels", "2.level"));
+        UserView.Click("The Wall");
+        var popup = GlassUIManager.Instance.blackoutPopup;
+        Host.RunUntil(() => popup.currentState == State.Shown);
+        Host.Run(0.5f);
+        Assert.Equal(("Download Error", "GlassUI"), (popup.titleText.text, SceneManager.GetActiveScene().name));
+        Assert.Empty(DataStructures.DeserializeDownloadedLevels(GlobalManager.DownloadedLevelsDB).levels);
     }
 
     [Fact]

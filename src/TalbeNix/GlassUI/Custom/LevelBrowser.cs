@@ -142,6 +142,7 @@ namespace TalbeNix.GlassUI.Custom
                             allLevels.Add(level);
                         }
                     }
+                    else downloadedLevelDatabase.levels = new List<BrowserLevel>();
                 }
 
                 if (Application.internetReachability != NetworkReachability.NotReachable)
@@ -180,6 +181,7 @@ namespace TalbeNix.GlassUI.Custom
                         };
                         GlassUIManager.Instance.blackoutPopup.SetContent(content);
                         GlassUIManager.Instance.blackoutPopup.Show();
+                        loadingOverlay.SetActive(false);
 
                         yield break;
                     }
@@ -294,12 +296,15 @@ namespace TalbeNix.GlassUI.Custom
                 // Download
                 string serverLevelPath = Path.Combine(GlobalManager.ServerLevelsFolder, level.id + ".level");
                 string clientLevelPath = Path.Combine(GlobalManager.DownloadedLevelsPath, level.id + ".level");
-                UnityWebRequest request = UnityWebRequest.Get(serverLevelPath);
+                using UnityWebRequest request = UnityWebRequest.Get(serverLevelPath);
                 request.downloadHandler = new DownloadHandlerFile(clientLevelPath);
                 yield return request.SendWebRequest();
                 if (request.isNetworkError || request.isHttpError)
                 {
                     print("Network error: " + request.error);
+                    GlassUIManager.Instance.blackoutPopup.SetContent("Download Error", "There was an error downloading the level. Error: " + request.error, BlackoutPopupSeverity.Error, BlackoutPopupStyle.Ok, () => GlassUIManager.Instance.blackoutPopup.Hide(), null);
+                    GlassUIManager.Instance.blackoutPopup.Show();
+                    yield break;
                 }
 
                 if (downloadedLevelDatabase.levels.Contains(level))
@@ -456,6 +461,9 @@ namespace TalbeNix.GlassUI.Custom
                 if (data.Item1.StartsWith("-"))
                 {
                     print("ERROR!");
+                    GlassUIManager.Instance.blackoutPopup.SetContent("Server Error", "There was an error retrieving your levels from the server. Error code: " + data.Item1, BlackoutPopupSeverity.Error, BlackoutPopupStyle.Ok, () => GlassUIManager.Instance.blackoutPopup.Hide(), null);
+                    GlassUIManager.Instance.blackoutPopup.Show();
+                    loadingOverlay.SetActive(false);
                     yield break;
                 }
                 string[] wipLevels = data.Item2.Split(';');
@@ -567,7 +575,7 @@ namespace TalbeNix.GlassUI.Custom
                 newItem.transform.SetAsFirstSibling();
             }
 
-            list.localPosition = new Vector2(list.position.x, 0f);
+            list.localPosition = new Vector2(list.localPosition.x, 0f);
         }
 
         private IEnumerator DownloadWIPLevel(WIPBrowserLevel level, Action onComplete)
@@ -578,12 +586,15 @@ namespace TalbeNix.GlassUI.Custom
                 string clientWipLevelPath = GlobalManager.CurrentWIPLevel;
                 if (File.Exists(clientWipLevelPath)) File.Delete(clientWipLevelPath);
 
-                UnityWebRequest request = UnityWebRequest.Get(serverWipLevelPath);
+                using UnityWebRequest request = UnityWebRequest.Get(serverWipLevelPath);
                 request.downloadHandler = new DownloadHandlerFile(clientWipLevelPath);
                 yield return request.SendWebRequest();
                 if (request.isNetworkError || request.isHttpError)
                 {
                     print("Network error: " + request.error);
+                    GlassUIManager.Instance.blackoutPopup.SetContent("Download Error", "There was an error downloading the level. Error: " + request.error, BlackoutPopupSeverity.Error, BlackoutPopupStyle.Ok, () => GlassUIManager.Instance.blackoutPopup.Hide(), null);
+                    GlassUIManager.Instance.blackoutPopup.Show();
+                    yield break;
                 }
 
                 onComplete.Invoke();
