@@ -39,9 +39,6 @@ namespace UnityEngine.Networking {
         public static UnityWebRequest Post(string uri, WWWForm formData) =>
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer()) { body = formData.ToContent };
 
-        // Holds no native handlers here: nothing to release.
-        public void Dispose() { }
-
         public UnityWebRequestAsyncOperation SendWebRequest() {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
             operation = new UnityWebRequestAsyncOperation();
