@@ -50,7 +50,10 @@ namespace TalbeNix.GlassUI
 			{
 				if (value >= options.Count)
 				{
-					SelectedIndex = DefaultSelectedIndex;
+					if (DefaultSelectedIndex < options.Count)
+					{
+						SelectedIndex = DefaultSelectedIndex;
+					}
 					return;
 				}
 				selectedIndex = value;
@@ -122,10 +125,11 @@ namespace TalbeNix.GlassUI
 		}
 		public void Repaint()
 		{
-			while (listParent.childCount > 1)
+			for (int i = listParent.childCount - 1; i > 0; i--)
 			{
-				Destroy(listParent.GetChild(1).gameObject);
+				Destroy(listParent.GetChild(i).gameObject);
 			}
+			items.Clear();
 			for (int i = 0; i < options.Count; i++)
 			{
 				GameObject dropdownItem = Instantiate(templateItem, listParent);
