@@ -151,7 +151,7 @@ namespace TalbeNix.GlassUI
         {
             while (!ColoursAreSimilar(colour, image.color))
             {
-                image.color = Color.Lerp(image.color, colour, Time.deltaTime * GlassUIManager.Instance.themeTransitionTime);
+                image.color = Color.Lerp(image.color, colour, Time.unscaledDeltaTime * GlassUIManager.Instance.themeTransitionTime);
                 yield return new WaitForEndOfFrame();
             }
 
@@ -186,7 +186,7 @@ namespace TalbeNix.GlassUI
         {
             while (!ColoursAreSimilar(colour, text.color))
             {
-                text.color = Color.Lerp(text.color, colour, Time.deltaTime * GlassUIManager.Instance.themeTransitionTime);
+                text.color = Color.Lerp(text.color, colour, Time.unscaledDeltaTime * GlassUIManager.Instance.themeTransitionTime);
                 yield return new WaitForEndOfFrame();
             }
 
