@@ -37,6 +37,7 @@ namespace TalbeNix.GlassUI
 			{
 				//Delete scene-local instances
 				Destroy(gameObject);
+				return;
 			}
 			SetBlurDownsampleAmount();
 			UpdateThemeableElementList();
@@ -83,7 +84,10 @@ namespace TalbeNix.GlassUI
 			get { return transparencyEffects; }
 			set
 			{
-				blur.SetActive(value);
+				if (blur != null)
+				{
+					blur.SetActive(value);
+				}
 				transparencyEffects = value;
 
 			}
