@@ -145,7 +145,9 @@ namespace TalbeNix.GlassUI
 
         void UpdateValuePopup()
         {
-            valuePopup.anchoredPosition = new Vector2((fillImage.fillAmount - 0.5f) * rectTransform.sizeDelta.x, valuePopup.anchoredPosition.y);
+            Vector3 popupPosition = rectTransform.InverseTransformPoint(valuePopup.position);
+            popupPosition.x = (fillImage.fillAmount - 0.5f) * rectTransform.sizeDelta.x;
+            valuePopup.position = rectTransform.TransformPoint(popupPosition);
             valueLabel.text = ((range.x + (range.y - range.x) * fillImage.fillAmount) * 100f).ToString("F0");
         }
 
