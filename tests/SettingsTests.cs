@@ -114,6 +114,11 @@ public class SettingsTests : IDisposable
         Host.Run(20);
         Assert.Equal((manager.darkColour, manager.lightColour), (background.color, title.color));
         Assert.Equal(1, PlayerPrefs.GetInt("UITheme"));
+
+        Time.timeScale = 0;   // as a pause does
+        UserView.Click("Dark theme");
+        Host.Run(20);
+        Assert.Equal((manager.lightColour, manager.darkColour), (background.color, title.color));
     }
 
     [Fact]
@@ -131,7 +136,11 @@ public class SettingsTests : IDisposable
         Assert.Equal((3, "SMAA High", false), (dropdown.SelectedIndex, dropdown.labelText.text, dropdown.dropdownObject.activeSelf));
 
         OpenSettings("Video");
-        Assert.Equal(3, Host.Find<Dropdown>("Antialiasing Dropdown").SelectedIndex);
+        dropdown = Host.Find<Dropdown>("Antialiasing Dropdown");
+        Assert.Equal(3, dropdown.SelectedIndex);
+        dropdown.defaultSelectedIndexDesktop = 9;
+        dropdown.SelectedIndex = 9;
+        Assert.Equal((3, "SMAA High"), (dropdown.SelectedIndex, dropdown.labelText.text));
     }
 
     [Fact]
