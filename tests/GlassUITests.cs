@@ -11,19 +11,10 @@ public class GlassUITests
 {
     public GlassUITests() => Host.Reset();
 
-    static void OpenSettings(string section = null)
-    {
-        Host.Load("GlassUI");
-        Host.Run(0.5f);
-        UserView.Click("Settings");
-        Host.Run(0.5f);
-        if (section != null) { UserView.Click(section); Host.Run(0.5f); }
-    }
-
     [Fact]
     public void ADropdownRepaintedAgainHoldsOneItemPerOptionAndMarksTheSelectedOne()
     {
-        OpenSettings("Video");
+        SettingsTests.OpenSettings("Video");
         var dropdown = Host.Find<Dropdown>("Antialiasing Dropdown");
         dropdown.Repaint();
         Host.Step();
@@ -65,7 +56,7 @@ public class GlassUITests
     [Fact]
     public void TheSliderValuePopupFollowsThePointerWhileDragging()
     {
-        OpenSettings();
+        SettingsTests.OpenSettings();
         var slider = Host.Find<Slider>("Render scale Slider");
         slider.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(560, 540) });
         slider.OnDrag(new PointerEventData(EventSystem.current) { position = new Vector2(1210, 540) });

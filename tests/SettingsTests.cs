@@ -22,7 +22,7 @@ public class SettingsTests : IDisposable
 
     public void Dispose() => Application.platform = RuntimePlatform.LinuxPlayer;
 
-    static void OpenSettings(string section = null)
+    internal static void OpenSettings(string section = null)
     {
         Host.Load("GlassUI");
         Host.Run(0.5f);
