@@ -141,10 +141,7 @@ public class MenuContentTests : IDisposable
     [Fact]
     public void AnErrorPageForTheNewsStillSlidesThePanelInWithNoCards()
     {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        int port = ServerProcess.FreePort();
         using var errorPage = new System.Net.HttpListener();
         errorPage.Prefixes.Add($"http://127.0.0.1:{port}/");
         errorPage.Start();

@@ -85,11 +85,7 @@ public sealed class ServerProcess : IDisposable
     {
         Data = Directory.CreateTempSubdirectory("server-data").FullName;
         if (sampleData != null) CopyAll(sampleData, Data);
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Url = $"http://127.0.0.1:{port}";
+        Url = $"http://127.0.0.1:{FreePort()}";
         var dll = Path.Combine(AppContext.BaseDirectory, "Server.dll");
         process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Url} --data \"{Data}\"") { RedirectStandardOutput = true, UseShellExecute = false });
         process.OutputDataReceived += (_, _) => { };
@@ -102,6 +98,16 @@ public sealed class ServerProcess : IDisposable
             catch when (clock.Elapsed.TotalSeconds < 20) { Thread.Sleep(100); }
         }
         GamePlayer.Program.PointServerAt(Url);
+    }
+
+    /// <summary>A loopback port that nothing listens on now.</summary>
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public static string SampleData => Path.Combine(AppContext.BaseDirectory, "sample-data");
