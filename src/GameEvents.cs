@@ -59,7 +59,7 @@ public class GameEvents : MonoBehaviour
     void Update()
     {
         float z = Mathf.Clamp(player.transform.position.z, -70, generator.length);
-        float percentage = (z + 50f) * 1f / (generator.length + 50) + 0f;
+        float percentage = (z + 50f) / (generator.length + 50);
         progressBars.ForEach(p => p.fillAmount = Mathf.SmoothStep(p.fillAmount, percentage, Time.deltaTime * progressBarSmoothTime));
 
         if (Input.GetKeyDown(KeyCode.H))

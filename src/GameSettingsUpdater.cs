@@ -59,9 +59,9 @@ public class GameSettingsUpdater : MonoBehaviour
     public void UpdateLevelSpecificSettings()
     {
         var main = ambientParticles.main;
-        main.startColor = ResourceManager.Themes[(int)GlobalManager.CurrentThemeID].ambientParticleColourGradient;
+        main.startColor = ResourceManager.Themes[GlobalManager.CurrentThemeID].ambientParticleColourGradient;
 
         var warpMain = warpSpeedParticles.main;
-        warpMain.startColor = ResourceManager.Themes[(int)GlobalManager.CurrentThemeID].warpSpeedParticleColourGradient;
+        warpMain.startColor = ResourceManager.Themes[GlobalManager.CurrentThemeID].warpSpeedParticleColourGradient;
     }
 }

@@ -115,8 +115,7 @@ public class Generator : MonoBehaviour
                 LevelTile tile = loadedLevel.tiles[i];
 
                 BlockType block = ResourceManager.BlockTypes.Where(b => b.id == tile.id).FirstOrDefault();
-                Vector3Int pos = new Vector3Int((int)tile.x, (int)tile.y, (int)tile.z);
-                Mesh blockMesh = GlobalManager.GetObjectMesh(tile.id);
+                Vector3Int pos = new Vector3Int(tile.x, tile.y, tile.z);
 
                 if (block.canBeMerged)
                 {
@@ -139,7 +138,7 @@ public class Generator : MonoBehaviour
                 for (int i = 0; i < item.Value.Count; i++)
                 {
                     combineInstances[i].mesh = item.Key.mesh;
-                    combineInstances[i].transform = Matrix4x4.TRS((Vector3)item.Value[i], Quaternion.identity, Vector3.one);
+                    combineInstances[i].transform = Matrix4x4.TRS(item.Value[i], Quaternion.identity, Vector3.one);
                 }
 
                 Mesh combineResult = new Mesh();
@@ -173,12 +172,12 @@ public class Generator : MonoBehaviour
         {
             LevelTile tile = unmergeables[i];
             BlockType block = ResourceManager.BlockTypes.Where(b => b.id == tile.id).FirstOrDefault();
-            Vector3Int pos = new Vector3Int((int)tile.x, (int)tile.y, (int)tile.z);
+            Vector3Int pos = new Vector3Int(tile.x, tile.y, tile.z);
             Mesh blockMesh = GlobalManager.GetObjectMesh(tile.id);
             Material blockMaterial = GlobalManager.GetMaterial(tile.id, block.isTransparent);
             GameObject obj = new GameObject(string.Format("Block [{0}#{1}]", block.name, tile.id));
             obj.transform.parent = this.transform;
-            obj.transform.position = (Vector3)pos;
+            obj.transform.position = pos;
             obj.AddComponent<MeshFilter>().mesh = blockMesh;
             obj.AddComponent<MeshRenderer>().material = blockMaterial;
             BoxCollider collider = obj.AddComponent<BoxCollider>();
@@ -310,8 +309,7 @@ public class Generator : MonoBehaviour
                 LevelTile tile = loadedLevel.tiles[i];
 
                 BlockType block = ResourceManager.BlockTypes.Where(b => b.id == tile.id).FirstOrDefault();
-                Vector3Int pos = new Vector3Int((int)tile.x, (int)tile.y, (int)tile.z);
-                Mesh blockMesh = GlobalManager.GetObjectMesh(tile.id);
+                Vector3Int pos = new Vector3Int(tile.x, tile.y, tile.z);
                 usedPositions.Add(pos);
 
                 if (pos.z > furthestPoint)
@@ -349,7 +347,7 @@ public class Generator : MonoBehaviour
                 GameObject canvas = new GameObject(string.Format("Chunks for {0}#{1}", ResourceManager.BlockTypes[j].name, ResourceManager.BlockTypes[j].id));
                 canvas.transform.SetParent(this.transform);
 
-                blockCanvases[(int)ResourceManager.BlockTypes[j].id] = canvas;
+                blockCanvases[ResourceManager.BlockTypes[j].id] = canvas;
             }
 
             foreach (var item in mergeables)
@@ -361,7 +359,7 @@ public class Generator : MonoBehaviour
                 for (int t = 0; t < blockChunks.Count; t++)
                 {
                     GameObject chunkCanvas = new GameObject(string.Format("Chunk [{0}]", blockChunks[t].chunkNumber));
-                    chunkCanvas.transform.SetParent(blockCanvases[(int)blockChunks[t].blockID].transform);
+                    chunkCanvas.transform.SetParent(blockCanvases[blockChunks[t].blockID].transform);
 
                     blockChunks[t].gameObject = chunkCanvas;
                 }
@@ -402,22 +400,22 @@ public class Generator : MonoBehaviour
                 Mesh combineResult = new Mesh();
                 combineResult.CombineMeshes(combineInstances);
 
-                CombineInstance[] combineInstances2 = new CombineInstance[chunk.positions.Count];
+                CombineInstance[] collisionCombineInstances = new CombineInstance[chunk.positions.Count];
 
                 for (int i = 0; i < chunk.positions.Count; i++)
                 {
-                    combineInstances2[i].mesh = GlobalManager.GetObjectCollisionMesh(chunk.blockID);
-                    combineInstances2[i].transform = Matrix4x4.TRS(chunk.positions[i], Quaternion.identity, Vector3.one);
+                    collisionCombineInstances[i].mesh = GlobalManager.GetObjectCollisionMesh(chunk.blockID);
+                    collisionCombineInstances[i].transform = Matrix4x4.TRS(chunk.positions[i], Quaternion.identity, Vector3.one);
                 }
 
-                Mesh combineResult2 = new Mesh();
-                combineResult2.CombineMeshes(combineInstances2);
+                Mesh collisionMesh = new Mesh();
+                collisionMesh.CombineMeshes(collisionCombineInstances);
 
                 chunk.gameObject.AddComponent<MeshFilter>().mesh = combineResult;
                 chunk.gameObject.AddComponent<MeshRenderer>().material = GlobalManager.GetMaterial(GlobalManager.CurrentThemeID, blockType.isTransparent);
 
                 MeshCollider meshCollider = chunk.gameObject.AddComponent<MeshCollider>();
-                meshCollider.sharedMesh = combineResult2; // reduced vertex count
+                meshCollider.sharedMesh = collisionMesh; // reduced vertex count
                 meshCollider.material = physicMaterial;
 
                 if (blockType.killOnContact)
@@ -464,7 +462,7 @@ public class Generator : MonoBehaviour
 
                     gemPositions.Add(new Vector2Int(rndX, rndZ));
 
-                    Instantiate(gem, (Vector3)rndPos, UnityEngine.Quaternion.identity, this.gemParent);
+                    Instantiate(gem, rndPos, Quaternion.identity, this.gemParent);
                 }
             }
         }
@@ -474,12 +472,12 @@ public class Generator : MonoBehaviour
         {
             LevelTile tile = unmergeables[i];
             BlockType block = ResourceManager.BlockTypes.Where(b => b.id == tile.id).FirstOrDefault();
-            Vector3Int pos = new Vector3Int((int)tile.x, (int)tile.y, (int)tile.z);
+            Vector3Int pos = new Vector3Int(tile.x, tile.y, tile.z);
             Mesh blockMesh = GlobalManager.GetObjectMesh(tile.id);
             Material blockMaterial = GlobalManager.GetMaterial(GlobalManager.CurrentThemeID, block.isTransparent);
             GameObject obj = new GameObject(string.Format("Block [{0}#{1}]", block.name, tile.id));
             obj.transform.parent = this.transform;
-            obj.transform.position = (Vector3)pos;
+            obj.transform.position = pos;
             obj.AddComponent<MeshFilter>().mesh = blockMesh;
             obj.AddComponent<MeshRenderer>().material = blockMaterial;
             BoxCollider collider = obj.AddComponent<BoxCollider>();
@@ -603,11 +601,11 @@ public class Generator : MonoBehaviour
         if (themeID == -1)
             return false;
 
-        GameObject finishLine = Instantiate(this.finishLine, new Vector3(0, -1, length + 5), UnityEngine.Quaternion.identity, transform);
+        GameObject finishLine = Instantiate(this.finishLine, new Vector3(0, -1, length + 5), Quaternion.identity, transform);
         finishLine.GetComponentInChildren<MeshRenderer>().material = GlobalManager.GetMaterial(GlobalManager.CurrentThemeID, false);
 
         if (!GlobalManager.ReducedGraphics)
-            Instantiate(fireworksPrefab, new Vector3(0f, -5f, length + 40f), UnityEngine.Quaternion.identity, transform);
+            Instantiate(fireworksPrefab, new Vector3(0f, -5f, length + 40f), Quaternion.identity, transform);
 
         return true;
     }
@@ -622,7 +620,7 @@ public class Generator : MonoBehaviour
 
         chunkUpdater.Reset();
         StartCoroutine(GenerateLevel2());
-        UnityEngine.Physics.gravity = new Vector3(0, -9.81f, 0);
+        Physics.gravity = new Vector3(0, -9.81f, 0);
     }
 
     /// <summary>
@@ -633,8 +631,7 @@ public class Generator : MonoBehaviour
     /// <param name="levelLength">The level length award gems will be calculated for</param>
     int CalculateMaxGems(int minMax, int maxMax, int levelLength, int levelSpan)
     {
-        int maximum = Mathf.CeilToInt((Mathf.CeilToInt((levelLength - 100) * (maxMax - minMax) / 4900f + minMax) / ((float)levelLength / (float)levelSpan)));
-        return maximum;
+        return Mathf.CeilToInt((Mathf.CeilToInt((levelLength - 100) * (maxMax - minMax) / 4900f + minMax) / ((float)levelLength / levelSpan)));
     }
 }
 

@@ -6,17 +6,17 @@ public class GravitySwitcher : MonoBehaviour
     {
         if (col.gameObject.CompareTag("Player"))
         {
-            if (col.gameObject.TryGetComponent<Player>(out var scr))
+            if (col.gameObject.TryGetComponent<Player>(out var player))
             {
                 // The cooldown stops repeated flips while the player lingers in the trigger or
                 // re-enters it.
-                if (Time.time - scr.lastGravitySwitch >= scr.gravitySwitchCooldown)
+                if (Time.time - player.lastGravitySwitch >= player.gravitySwitchCooldown)
                 {
                     // Physics.gravity is global, so every rigidbody flips. The camera is flipped
                     // in the same step so that the view matches.
                     Physics.gravity *= -1;
-                    scr.FlipCamera();
-                    scr.lastGravitySwitch = Time.time;
+                    player.FlipCamera();
+                    player.lastGravitySwitch = Time.time;
 
                     if (GlobalManager.EnableConsoleOutput)
                         print("Switched Gravity!");

@@ -9,9 +9,9 @@ public class KillOnContact : MonoBehaviour
     {
         if (col.gameObject.CompareTag("Player"))
         {
-            if (col.gameObject.TryGetComponent<Player>(out var scr))
+            if (col.gameObject.TryGetComponent<Player>(out var player))
             {
-                scr.InduceKill();
+                player.InduceKill();
             }
         }
     }

@@ -94,9 +94,9 @@ public class LevelGenerator : MonoBehaviour
 
     private void Update()
     {
-        float x = Mathf.Clamp(player.position.z, -70, length);
+        float z = Mathf.Clamp(player.position.z, -70, length);
 
-        float progressValue = (((x + 50) * 1f) / (length + 50)) + 0f;
+        float progressValue = (z + 50) / (length + 50);
 
         progressBars.ForEach(p => p.fillAmount = Mathf.SmoothStep(
             p.fillAmount,
@@ -132,7 +132,7 @@ public class LevelGenerator : MonoBehaviour
 
         string levelPath = IsEditorPreview
             ? GlobalManager.CurrentWIPLevel
-            : Path.Combine(GlobalManager.DownloadedLevelsPath, CurrentLevelID.ToString() + ".level");
+            : Path.Combine(GlobalManager.DownloadedLevelsPath, CurrentLevelID + ".level");
 
         // Checking some errors before generating
         if (!File.Exists(levelPath))
@@ -187,9 +187,9 @@ public class LevelGenerator : MonoBehaviour
                 }
             }
 
-            foreach (LevelTile blockPosition in loadedLevel.tiles)
+            foreach (LevelTile tile in loadedLevel.tiles)
             {
-                byte blockID = blockPosition.id;
+                byte blockID = tile.id;
                 BlockType block = ResourceManager.BlockTypes
                         .Where(b => b.id == blockID)
                         .FirstOrDefault();
@@ -200,7 +200,7 @@ public class LevelGenerator : MonoBehaviour
                     return;
                 }
 
-                Vector3Int position = new Vector3Int(blockPosition.x, blockPosition.y, blockPosition.z);
+                Vector3Int position = new Vector3Int(tile.x, tile.y, tile.z);
                 
                 usedPositions.Add(position);
 
@@ -279,8 +279,7 @@ public class LevelGenerator : MonoBehaviour
                 blockGroup.AddComponent<MeshRenderer>().material = GlobalManager.GetObjectMaterial(blockID);
 
                 // And collision
-                Collider collider = blockGroup.AddComponent<MeshCollider>();
-                var meshCollider = (MeshCollider)collider;
+                MeshCollider meshCollider = blockGroup.AddComponent<MeshCollider>();
                 meshCollider.sharedMesh = mesh;
                 meshCollider.convex = false;
 
@@ -293,7 +292,7 @@ public class LevelGenerator : MonoBehaviour
                 // Ghost block
                 if (block.Value.Item1.ghostBlock)
                 {
-                    Destroy(collider);
+                    Destroy(meshCollider);
                 }
 
                 // Block with slope (used for eg. sound source forwarding)
@@ -463,12 +462,12 @@ public class LevelGenerator : MonoBehaviour
             floorSlice = floorSlice500;
         }
 
-        GameObject f = Instantiate(floorSlice, Vector3.zero, Quaternion.identity, transform);
+        GameObject floor = Instantiate(floorSlice, Vector3.zero, Quaternion.identity, transform);
 
-        f.transform.localScale = new Vector3(21, 1, length + 100);
-        f.transform.position = new Vector3(0, -1, -70);
+        floor.transform.localScale = new Vector3(21, 1, length + 100);
+        floor.transform.position = new Vector3(0, -1, -70);
 
-        var t = -1;
+        var themeID = -1;
         foreach (ThemeScrObj theme in ResourceManager.Themes)
         {
             if (theme.id == this.theme)
@@ -478,9 +477,9 @@ public class LevelGenerator : MonoBehaviour
                 RenderSettings.skybox = theme.skybox;
                 RenderSettings.fogColor = theme.fogColour;
 
-                t = theme.id;
+                themeID = theme.id;
 
-                var meshRenderer = f.GetComponent<MeshRenderer>();
+                var meshRenderer = floor.GetComponent<MeshRenderer>();
 
                 meshRenderer.material = GlobalManager.GetThemeMaterial(level.theme);
 
@@ -488,7 +487,7 @@ public class LevelGenerator : MonoBehaviour
             }
         }
 
-        if (t == -1)
+        if (themeID == -1)
         {
             hasError = true;
             return false;
@@ -502,8 +501,6 @@ public class LevelGenerator : MonoBehaviour
 
     private int CalculateMaxGems(int minMax, int maxMax, int levelLength, int levelSpan)
     {
-        int maxGems = (int)Mathf.Ceil((int)Mathf.Ceil(((levelLength - 100) * (maxMax - minMax)) / (5000f - 100) + minMax) / ((float)levelLength / (float)levelSpan));
-
-        return maxGems;
+        return (int)Mathf.Ceil((int)Mathf.Ceil(((levelLength - 100) * (maxMax - minMax)) / (5000f - 100) + minMax) / ((float)levelLength / levelSpan));
     }
 }

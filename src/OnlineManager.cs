@@ -65,24 +65,24 @@ public class OnlineManager : MonoBehaviour
     /// <param name="salt">
     /// The generated salt from <see cref="GenerateSalt(int)"/>.
     /// </param>
-    /// <param name="interations">
+    /// <param name="iterations">
     /// Default is 100000.
     /// </param>
-    /// <param name="bashByteSize">
+    /// <param name="hashByteSize">
     /// The byte size of the hashed result.
     /// Default is 20.
     /// </param>
     /// <returns>
     /// A hashed string.
     /// </returns>
-    public static byte[] ComputeHash(string password, byte[] salt, int interations = HashIterationCount, int bashByteSize = HashByteSize)
+    public static byte[] ComputeHash(string password, byte[] salt, int iterations = HashIterationCount, int hashByteSize = HashByteSize)
     {
         // PBKDF2 over the password and salt. The iteration count must be set before GetBytes,
         // because the bytes are derived in that call.
         using (var hashAlgorithm = new Rfc2898DeriveBytes(password, salt))
         {
-            hashAlgorithm.IterationCount = interations;
-            return hashAlgorithm.GetBytes(bashByteSize);
+            hashAlgorithm.IterationCount = iterations;
+            return hashAlgorithm.GetBytes(hashByteSize);
         }
     }
 

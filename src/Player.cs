@@ -555,30 +555,28 @@ public class Player : MonoBehaviour
 
     public void ChangeSpeed(Speed speed, bool changeMusicSpeed)
     {
-        int speedIndex = (int)speed;
-
-        currentSpeedIndex = speedIndex;
+        currentSpeedIndex = (int)speed;
 
         if (changeMusicSpeed)
         {
             AudioManager.Instance.SetMusicTempo(
                 RemoteConfigManager.Velocities[currentSpeedIndex]
-                    / RemoteConfigManager.Velocities[2]
+                    / RemoteConfigManager.Velocities[(int)Speed.Regular]
             );
         }
     }
 
-    private IEnumerator SlowDown(float factorOne, float factorTwo)
+    private IEnumerator SlowDown(float firstDragStep, float secondDragStep)
     {
         while (rb.drag < 20)
         {
-            rb.drag += factorOne;
+            rb.drag += firstDragStep;
             yield return new WaitForSeconds(0.1f);
         }
 
         while (rb.drag >= 20)
         {
-            rb.drag += factorTwo;
+            rb.drag += secondDragStep;
             yield return new WaitForSeconds(0.1f);
         }
     }

@@ -9,7 +9,7 @@ public class PlayerTracker : MonoBehaviour
     List<Vector3> positions = new List<Vector3>();
     public static Vector3[] LatestPositions;
     public float recordGap;
-    Vector3 lastPositon = Vector3.zero;
+    Vector3 lastPosition = Vector3.zero;
 
     #endregion
 
@@ -43,10 +43,10 @@ public class PlayerTracker : MonoBehaviour
     {
         while (true)
         {
-            if (transform.position != lastPositon)
+            if (transform.position != lastPosition)
             {
                 positions.Add(transform.position);
-                lastPositon = transform.position;
+                lastPosition = transform.position;
             }
 
             yield return new WaitForSeconds(recordGap);

@@ -20,12 +20,12 @@ public partial class RemoteConfigManager : MonoBehaviour {
     /// Runs on FetchCompleted, so the values are valid only after a fetch finishes.
     /// </summary>
     void UpdateSettings(ConfigResponse response) {
-        Velocities[0] = ConfigManager.appConfig.GetFloat("VerySlowVelocity", 0);
-        Velocities[1] = ConfigManager.appConfig.GetFloat("SlowVelocity", 0);
-        Velocities[2] = ConfigManager.appConfig.GetFloat("RegularVelocity", 0);
-        Velocities[3] = ConfigManager.appConfig.GetFloat("FastVelocity", 0);
-        Velocities[4] = ConfigManager.appConfig.GetFloat("VeryFastVelocity", 0);
-        Velocities[5] = ConfigManager.appConfig.GetFloat("ExtremeVelocity", 0);
+        Velocities[(int)Speed.VerySlow] = ConfigManager.appConfig.GetFloat("VerySlowVelocity", 0);
+        Velocities[(int)Speed.Slow] = ConfigManager.appConfig.GetFloat("SlowVelocity", 0);
+        Velocities[(int)Speed.Regular] = ConfigManager.appConfig.GetFloat("RegularVelocity", 0);
+        Velocities[(int)Speed.Fast] = ConfigManager.appConfig.GetFloat("FastVelocity", 0);
+        Velocities[(int)Speed.VeryFast] = ConfigManager.appConfig.GetFloat("VeryFastVelocity", 0);
+        Velocities[(int)Speed.Extreme] = ConfigManager.appConfig.GetFloat("ExtremeVelocity", 0);
         GamesPerAdvert = ConfigManager.appConfig.GetInt("GamesPerAdvert", 0);
     }
 

@@ -46,16 +46,16 @@ namespace MessagePack.Formatters
             // Must be paired with the Depth decrement before returning.
             options.Security.DepthStep(ref reader);
             var tmpResolver = options.Resolver;
-            var length = reader.ReadArrayHeader();
+            var elementCount = reader.ReadArrayHeader();
             byte theme = default;
             byte audioStyle = default;
-            short length1 = default;
+            short length = default;
             bool jumping = default;
             global::LevelTile[] tiles = default;
 
             // Fewer elements leave the trailing fields at their defaults. Extra elements are
             // skipped, so new fields can only be appended.
-            for (int i = 0; i < length; i++)
+            for (int i = 0; i < elementCount; i++)
             {
                 switch (i)
                 {
@@ -69,7 +69,7 @@ namespace MessagePack.Formatters
 
                     case 2:
                         // Matches the short field, so lengths range from -32768 to 32767.
-                        length1 = reader.ReadInt16(); //Length
+                        length = reader.ReadInt16(); //Length
                         break;
 
                     case 3:
@@ -87,16 +87,16 @@ namespace MessagePack.Formatters
                 }
             }
 
-            var result2 = new global::Level();
+            var result = new global::Level();
 
-            result2.theme = theme;
-            result2.audioStyle = audioStyle;
-            result2.length = length1;
-            result2.jumping = jumping;
-            result2.tiles = tiles;
+            result.theme = theme;
+            result.audioStyle = audioStyle;
+            result.length = length;
+            result.jumping = jumping;
+            result.tiles = tiles;
             reader.Depth--;
 
-            return result2;
+            return result;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace MessagePack.Formatters
 
             options.Security.DepthStep(ref reader);
             var tmpResolver = options.Resolver;
-            var length = reader.ReadArrayHeader();
+            var elementCount = reader.ReadArrayHeader();
             byte id = default;
             sbyte x = default;
             byte y = default;
@@ -49,7 +49,7 @@ namespace MessagePack.Formatters
 
             // Missing trailing elements stay at their defaults, and unknown extra ones are
             // skipped.
-            for (int i = 0; i < length; i++)
+            for (int i = 0; i < elementCount; i++)
             {
                 switch (i)
                 {

@@ -55,10 +55,7 @@ namespace TalbeNix.GlassUI
 			}
 			int screenWidth = Screen.currentResolution.width;
 			int screenHeight = Screen.currentResolution.height;
-			int min, max;
-			min = screenWidth;
-			max = screenHeight;
-			if (Mathf.Min(min, max) > 720)
+			if (Mathf.Min(screenWidth, screenHeight) > 720)
 			{
 				blur.settings.downsample = 4;
 			}

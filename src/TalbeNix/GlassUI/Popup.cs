@@ -113,7 +113,7 @@ namespace TalbeNix.GlassUI
 
             if (canvas != null)
             {
-                canvas.enabled = transform;
+                canvas.enabled = true;
             }
 
             currentState = State.Shown;

@@ -138,9 +138,9 @@ namespace TalbeNix.GlassUI
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, mousePosition, camera, out local))
                 return;
 
-            local -= (Vector2) rectTransform.rect.position;
+            local -= rectTransform.rect.position;
 
-            fillImage.fillAmount = Mathf.Clamp01((local.x - 0.5f) / (float) rectTransform.rect.size.x);
+            fillImage.fillAmount = Mathf.Clamp01((local.x - 0.5f) / rectTransform.rect.size.x);
         }
 
         void UpdateValuePopup()
