@@ -103,7 +103,7 @@ namespace TalbeNix.GlassUI.Custom
             RemoveUnusedLocalCache();
             FindNewVideos();
             
-            player.loopPointReached += (player) => PlayVideo();
+            player.loopPointReached += _ => PlayVideo();
 
             yield return null;
             
@@ -114,7 +114,7 @@ namespace TalbeNix.GlassUI.Custom
                 splashPlayer.Play();
                 startSplashTime = DateTime.Now;
                 StartCoroutine(DoSplashTimings());
-                splashPlayer.loopPointReached += (player2) => StopSplash();
+                splashPlayer.loopPointReached += _ => StopSplash();
             }
             else
             {
@@ -161,8 +161,8 @@ namespace TalbeNix.GlassUI.Custom
                 yield break;
             }
 
-            string[] bsplit = request.downloadHandler.text.Trim().Split(new[] { "<br>" }, System.StringSplitOptions.RemoveEmptyEntries);
-            foreach (string vid in bsplit)
+            string[] remoteVideoUrls = request.downloadHandler.text.Trim().Split(new[] { "<br>" }, System.StringSplitOptions.RemoveEmptyEntries);
+            foreach (string vid in remoteVideoUrls)
                 remoteVideos.Add(vid);
             
             hasRemoteConnection = true;
@@ -208,18 +208,18 @@ namespace TalbeNix.GlassUI.Custom
 
             newVideos.Clear();
             
-            Dictionary<int, string> encryptedUrls = new Dictionary<int, string>();
+            Dictionary<int, string> cacheFileNames = new Dictionary<int, string>();
             
             for (int x = 0; x < remoteVideos.Count; x++)
             {
                 string url = remoteVideos[x];
                 using (MD5 md5Hash = MD5.Create())
-                    encryptedUrls[x] = $"{GetMd5Hash(md5Hash, url)}{GetCacheExtension(url)}";
+                    cacheFileNames[x] = $"{GetMd5Hash(md5Hash, url)}{GetCacheExtension(url)}";
             }
 
-            for (int i = 0; i < encryptedUrls.Values.Count; i++)
+            for (int i = 0; i < cacheFileNames.Values.Count; i++)
             {
-                if (!localVideos.Contains(Path.Combine(GlobalManager.BackgroundVideoCachePath, encryptedUrls[i])))
+                if (!localVideos.Contains(Path.Combine(GlobalManager.BackgroundVideoCachePath, cacheFileNames[i])))
                     newVideos.Add(remoteVideos[i]);
             }
         }

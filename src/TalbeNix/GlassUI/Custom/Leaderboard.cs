@@ -32,19 +32,19 @@ namespace TalbeNix.GlassUI.Custom
                 yield break;
             }
 
-            var datum = data.Item2.Split(';');
+            var rows = data.Item2.Split(';');
             var c = 1;
 
-            foreach (var item in datum) {
+            foreach (var item in rows) {
                 if (string.IsNullOrEmpty(item)) continue;
 
                 var itemData = item.Split('|');
-                var LI = Instantiate(itemPrefab, itemList).GetComponent<LeaderboardItem>();
+                var leaderboardItem = Instantiate(itemPrefab, itemList).GetComponent<LeaderboardItem>();
 
-                var pos = int.Parse((c++).ToString());
+                var pos = c++;
                 var posString = GetOrdinal(pos);
-                var score = int.Parse(itemData[1]);
-                var wave = int.Parse(itemData[2]);
+                var gamesPlayed = int.Parse(itemData[1]);
+                var gamesWon = int.Parse(itemData[2]);
                 var col = Color.red;
 
                 if (pos == 1) col = gold;
@@ -52,7 +52,7 @@ namespace TalbeNix.GlassUI.Custom
                 else if (pos == 3) col = bronze;
 
                 var username = itemData[5];
-                LI.SetContent(username == GlobalManager.Username, pos, posString, col, username, score, wave, itemData[3], itemData[4]);
+                leaderboardItem.SetContent(username == GlobalManager.Username, pos, posString, col, username, gamesPlayed, gamesWon, itemData[3], itemData[4]);
             }
         }
 

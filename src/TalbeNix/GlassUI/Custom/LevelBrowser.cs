@@ -147,7 +147,7 @@ namespace TalbeNix.GlassUI.Custom
 
                 if (Application.internetReachability != NetworkReachability.NotReachable)
                 {
-                    ValueTuple<string, string> data = new ValueTuple<string, string>("-", "null");
+                    var data = ("-", "null");
                     if (GlobalManager.UserID == -1)
                     {
                         yield return StartCoroutine(OnlineManager.SendWebRequest(r =>
@@ -219,8 +219,7 @@ namespace TalbeNix.GlassUI.Custom
                             if (localLevel != null)
                             {
                                 level.downloaded = true;
-                                localLevel = level;
-                                allLevels.Remove(localLevel);
+                                allLevels.Remove(level);
                             }
                         }
                     }
@@ -229,7 +228,7 @@ namespace TalbeNix.GlassUI.Custom
                     List<BrowserLevel> levelsToRemove = new List<BrowserLevel>();
                     foreach (BrowserLevel level in allLevels)
                     {
-                        if (!serverLevels.Any(l => (object)l == (object)level))
+                        if (!serverLevels.Any(l => l == level))
                         {
                             print(level.name + " is invalid!");
                             downloadedLevelDatabase.levels.Remove(level);
@@ -343,7 +342,7 @@ namespace TalbeNix.GlassUI.Custom
         private LevelFilter levelFilter;
         public void FilterLevels()
         {
-            IEnumerable<BrowserLevel> sortedLevels;
+            List<BrowserLevel> sortedLevels;
 
             // Sorting
             switch (levelFilter.sortMode)
@@ -351,18 +350,18 @@ namespace TalbeNix.GlassUI.Custom
                 case LevelFilter.SortMode.DifficultyRating:
                     sortedLevels = allLevels.OrderBy(l => l.difficultyRating).ToList();
                     if (levelFilter.reverse)
-                        ((List<BrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
                 case LevelFilter.SortMode.LevelName:
                     sortedLevels = allLevels.OrderBy(l => l.name).ToList();
                     if (levelFilter.reverse)
-                        ((List<BrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
                 case LevelFilter.SortMode.UploadDate:
                 default:
                     sortedLevels = allLevels.OrderBy(l => l.id).ToList();
                     if (!levelFilter.reverse)
-                        ((List<BrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
             }
 
@@ -374,18 +373,18 @@ namespace TalbeNix.GlassUI.Custom
 
             if (levelFilter.mobileFriendlyOnly)
             {
-                ((List<BrowserLevel>)sortedLevels).RemoveAll(l => !l.mobileFriendly);
+                sortedLevels.RemoveAll(l => !l.mobileFriendly);
             }
 
             foreach (BrowserLevel level in allLevels)
             {
                 if (displayMode == DisplayMode.Card)
                 {
-                    levelItems[level.id].Item1.SetActive((sortedLevels as List<BrowserLevel>).Contains(level));
+                    levelItems[level.id].Item1.SetActive(sortedLevels.Contains(level));
                 }
                 else
                 {
-                    levelItems[level.id].Item2.SetActive((sortedLevels as List<BrowserLevel>).Contains(level));
+                    levelItems[level.id].Item2.SetActive(sortedLevels.Contains(level));
                 }
             }
 
@@ -394,15 +393,15 @@ namespace TalbeNix.GlassUI.Custom
             {
                 if (displayMode == DisplayMode.Card)
                 {
-                    levelItems[level.id].Item1.transform.SetSiblingIndex((sortedLevels as List<BrowserLevel>).IndexOf(level));
+                    levelItems[level.id].Item1.transform.SetSiblingIndex(sortedLevels.IndexOf(level));
                 }
                 else
                 {
-                    levelItems[level.id].Item2.transform.SetSiblingIndex((sortedLevels as List<BrowserLevel>).IndexOf(level));
+                    levelItems[level.id].Item2.transform.SetSiblingIndex(sortedLevels.IndexOf(level));
                 }
             }
 
-            filterResultsText.text = $"{(sortedLevels as List<BrowserLevel>).Count} / {allLevels.Count} levels";
+            filterResultsText.text = $"{sortedLevels.Count} / {allLevels.Count} levels";
         }
 
         public void UpdateLevelFilterSortBy(int index)
@@ -449,7 +448,7 @@ namespace TalbeNix.GlassUI.Custom
                 loadingOverlay.SetActive(true);
 
                 // Get Server Levels
-                ValueTuple<string, string> data = new ValueTuple<string, string>("-", "null");
+                var data = ("-", "null");
                 yield return StartCoroutine(OnlineManager.SendWebRequest(r =>
                 {
                     data = r;
@@ -605,7 +604,7 @@ namespace TalbeNix.GlassUI.Custom
         private WIPLevelFilter wipLevelFilter;
         public void FilterWIPLevels()
         {
-            IEnumerable<WIPBrowserLevel> sortedLevels;
+            List<WIPBrowserLevel> sortedLevels;
 
             // Sorting
             switch (wipLevelFilter.sortMode)
@@ -613,18 +612,18 @@ namespace TalbeNix.GlassUI.Custom
                 case WIPLevelFilter.SortMode.LevelLength:
                     sortedLevels = allWipLevels.OrderBy(l => l.length).ToList();
                     if (wipLevelFilter.reverse)
-                        ((List<WIPBrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
                 case WIPLevelFilter.SortMode.LevelName:
                     sortedLevels = allWipLevels.OrderBy(l => l.name).ToList();
                     if (wipLevelFilter.reverse)
-                        ((List<WIPBrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
                 case WIPLevelFilter.SortMode.EditDate:
                 default:
                     sortedLevels = allWipLevels.OrderBy(l => l.lastEditedRaw).ToList();
                     if (!wipLevelFilter.reverse)
-                        ((List<WIPBrowserLevel>)sortedLevels).Reverse();
+                        sortedLevels.Reverse();
                     break;
             }
 
@@ -636,18 +635,18 @@ namespace TalbeNix.GlassUI.Custom
 
             if (wipLevelFilter.completableOnly)
             {
-                ((List<WIPBrowserLevel>)sortedLevels).RemoveAll(l => l.completable != 1);
+                sortedLevels.RemoveAll(l => l.completable != 1);
             }
 
             foreach (WIPBrowserLevel level in allWipLevels)
             {
                 if (displayMode == DisplayMode.Card)
                 {
-                    wipLevelItems[level.id].Item1.SetActive((sortedLevels as List<WIPBrowserLevel>).Contains(level));
+                    wipLevelItems[level.id].Item1.SetActive(sortedLevels.Contains(level));
                 }
                 else
                 {
-                    wipLevelItems[level.id].Item2.SetActive((sortedLevels as List<WIPBrowserLevel>).Contains(level));
+                    wipLevelItems[level.id].Item2.SetActive(sortedLevels.Contains(level));
                 }
             }
 
@@ -656,15 +655,15 @@ namespace TalbeNix.GlassUI.Custom
             {
                 if (displayMode == DisplayMode.Card)
                 {
-                    wipLevelItems[level.id].Item1.transform.SetSiblingIndex((sortedLevels as List<WIPBrowserLevel>).IndexOf(level));
+                    wipLevelItems[level.id].Item1.transform.SetSiblingIndex(sortedLevels.IndexOf(level));
                 }
                 else
                 {
-                    wipLevelItems[level.id].Item2.transform.SetSiblingIndex((sortedLevels as List<WIPBrowserLevel>).IndexOf(level));
+                    wipLevelItems[level.id].Item2.transform.SetSiblingIndex(sortedLevels.IndexOf(level));
                 }
             }
 
-            filterResultsText.text = $"{(sortedLevels as List<WIPBrowserLevel>).Count} / {allWipLevels.Count} levels";
+            filterResultsText.text = $"{sortedLevels.Count} / {allWipLevels.Count} levels";
         }
 
         public void UpdateWIPLevelFilterSortBy(int index)

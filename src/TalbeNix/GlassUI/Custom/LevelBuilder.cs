@@ -148,9 +148,9 @@ namespace TalbeNix.GlassUI.Custom
             foreach (var theme in ResourceManager.Themes)
             {
                 GameObject themeObj = Instantiate(themeItemPrefab, themeList);
-                TextButton i = themeObj.GetComponent<TextButton>();
-                i.onClick.RemoveAllListeners();
-                i.onClick.AddListener(delegate {
+                TextButton themeButton = themeObj.GetComponent<TextButton>();
+                themeButton.onClick.RemoveAllListeners();
+                themeButton.onClick.AddListener(delegate {
                     print("Selected theme " + theme.name);
                     LevelTheme = theme.id; GlobalManager.CurrentThemeID = LevelTheme;
                     this.SaveLevelToFile(() =>
@@ -165,7 +165,7 @@ namespace TalbeNix.GlassUI.Custom
                     });
                 });
 
-                i.SetContent(theme.name, theme.icon);
+                themeButton.SetContent(theme.name, theme.icon);
                 Tooltip tooltip = themeObj.AddComponent<Tooltip>();
                 tooltip.title = theme.name; tooltip.text = theme.description;
             }
@@ -178,15 +178,15 @@ namespace TalbeNix.GlassUI.Custom
             foreach (var audio in ResourceManager.Audios)
             {
                 GameObject soundtrackObj = Instantiate(soundtrackItemPrefab, soundtrackList);
-                TextButton i = soundtrackObj.GetComponent<TextButton>();
-                i.onClick.RemoveAllListeners();
-                i.onClick.AddListener(delegate {
+                TextButton soundtrackButton = soundtrackObj.GetComponent<TextButton>();
+                soundtrackButton.onClick.RemoveAllListeners();
+                soundtrackButton.onClick.AddListener(delegate {
                     print("Selected soundtrack " + audio.name);
                     LevelSoundtrack = audio.id;
                     soundtrackPopup.Hide();
                 });
 
-                i.SetContent(audio.name, soundtrackSprite);
+                soundtrackButton.SetContent(audio.name, soundtrackSprite);
                 Tooltip tooltip = soundtrackObj.AddComponent<Tooltip>();
                 tooltip.title = audio.name; tooltip.text = audio.description;
             }
@@ -196,12 +196,12 @@ namespace TalbeNix.GlassUI.Custom
 
         public void SetDragPlace(int state)
         {
-            dragPlace = state == 1 ? true : false;
+            dragPlace = state == 1;
         }
 
         public void SetPlaceAxis(int state)
         {
-            allAxisPlace = state == 1 ? true : false;
+            allAxisPlace = state == 1;
         }
 
         public void SetLevelName(string name)
@@ -261,7 +261,7 @@ namespace TalbeNix.GlassUI.Custom
 
         public void SetJumping(int state)
         {
-            EnableJumping = state == 1 ? true : false;
+            EnableJumping = state == 1;
         }
 
         public void SaveAndExit()

@@ -35,8 +35,8 @@ namespace TalbeNix.GlassUI.Custom
         private Vector2 lookDirection;
         private float zoom;
         private float zoomLevel;
-        private Vector2 lastReleasedMousePosition;
-        private Quaternion lastReleasedRotation;
+        private Vector2 rotationStartMousePosition;
+        private Quaternion rotationStartRotation;
 
         private EventSystem eventSystem;
 
@@ -128,8 +128,8 @@ namespace TalbeNix.GlassUI.Custom
                 return;
 
             placement.forceDisablePlaceIndicator = true;
-            lastReleasedMousePosition = Mouse.current.position.ReadValue();
-            lastReleasedRotation = transform.rotation;
+            rotationStartMousePosition = Mouse.current.position.ReadValue();
+            rotationStartRotation = transform.rotation;
 
             Cursor.lockState = CursorLockMode.Locked;
             look = true;
@@ -144,8 +144,8 @@ namespace TalbeNix.GlassUI.Custom
 
             look = false;
             Cursor.lockState = CursorLockMode.None;
-            if (lastReleasedRotation == transform.rotation)
-                Mouse.current.WarpCursorPosition(lastReleasedMousePosition);
+            if (rotationStartRotation == transform.rotation)
+                Mouse.current.WarpCursorPosition(rotationStartMousePosition);
         }
 
         private void DoRotation()
@@ -155,12 +155,8 @@ namespace TalbeNix.GlassUI.Custom
 
             if (look)
             {
-                float x, y;
-
-                var xRot = transform.eulerAngles.x;
-                var yRot = transform.eulerAngles.y;
-                x = xRot;
-                y = yRot;
+                float x = transform.eulerAngles.x;
+                float y = transform.eulerAngles.y;
 
                 x -= lookDirection.y * rotationSpeed;
                 y += lookDirection.x * rotationSpeed;

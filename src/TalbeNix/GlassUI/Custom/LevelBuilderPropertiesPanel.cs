@@ -107,8 +107,7 @@ namespace TalbeNix.GlassUI.Custom
             if (currentBlock.blockID != 13)
                 return;
 
-            var parseSucceed = int.TryParse(id, out int validatedId);
-            if (parseSucceed)
+            if (int.TryParse(id, out int validatedId))
                 validatedId = Mathf.Clamp(validatedId, 0, 100);
             else
                 validatedId = 0;

@@ -51,16 +51,16 @@ namespace TalbeNix.GlassUI.Custom
             {
                 // Each item needs at least four '|' fields (date, type, then two card fields), and
                 // its type must be a key in icons.
-                string[] feed = news[i].Split('|');
+                string[] fields = news[i].Split('|');
                 GameObject card = Instantiate(newsCardPrefab, newsList);
 
                 DateTime dt;
                 // An unparseable date leaves dt at DateTime.MinValue.
-                DateTime.TryParse(feed[0], out dt);
+                DateTime.TryParse(fields[0], out dt);
 
                 // "g" gives the short date plus short time in the current culture.
                 string formattedDate = dt.ToString("g");
-                card.GetComponent<TalbeNix.GlassUI.Card>().SetContent(feed[2], feed[3], formattedDate, icons[feed[1]]);
+                card.GetComponent<TalbeNix.GlassUI.Card>().SetContent(fields[2], fields[3], formattedDate, icons[fields[1]]);
             }
 
             // wait for our card prefabs to initialise before updating theme info

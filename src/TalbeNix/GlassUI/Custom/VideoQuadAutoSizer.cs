@@ -68,7 +68,7 @@ namespace TalbeNix.GlassUI.Custom
 
         void UpdateQuadSize()
         {
-            float currentAspect = (float)Screen.width / (float)Screen.height;
+            float currentAspect = (float)Screen.width / Screen.height;
             float newWidth, newHeight;
 
             // E.g. orthographicSize 5, a 1920x1080 screen (1.78) and 4:3 video (1.33): width 17.78
