@@ -249,7 +249,7 @@ namespace UnityEngine.InputSystem {
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null,
             string interactions = null, string processors = null, string groups = null, string expectedControlType = null) {
-            var action = new InputAction(name, type, binding, interactions, processors, expectedControlType) ;
+            var action = new InputAction(name, type, binding, interactions, processors, expectedControlType);
             actionList.Add(action);
             return action;
         }
